@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using AvalancheX.Tools;
+using VELVITO.Library.Contact;
+using VELVITO.Library.Core;
+
+namespace VELVITO.Library.Data
+{
+    /// <summary>
+    /// Loads dials (code tables) from the database; the host hands LoadAsync to
+    /// ToolSupport.DialLoader. Plain dials are rows of table Dial under their code, dials with
+    /// typed columns have tables of their own.
+    /// </summary>
+    public static class DialLoader
+    {
+        private static readonly Dictionary<string, (string Table, Type Dial, Type Entry)> _dials = new Dictionary<string, (string, Type, Type)>
+        {
+            ["CountryX"] = ("Country", typeof(CountryDial), typeof(CountryDialEntry)),
+            ["ObjectTypeX"] = ("Dial", typeof(ObjectType), typeof(DialEntry)),
+            ["VehicleKindDialX"] = ("Dial", typeof(VehicleKindDial), typeof(DialEntry)),
+            ["VehicleModelSerieDialX"] = ("VehicleModelSerie", typeof(VehicleModelSerieDial), typeof(VehicleModelSerieDialEntry)),
+            ["VehicleModelDialX"] = ("VehicleModel", typeof(VehicleModelDial), typeof(VehicleModelDialEntry)),
+        };
+
+        public static async Task<Dial> LoadAsync(string code, DialFilteringCriteria criteria)
+        {
+            (string table, Type dialType, Type entryType) = _dials.TryGetValue(code, out var dial) ? dial : ("Dial", typeof(Dial), typeof(DialEntry));
+            string sql = "SELECT * FROM " + table + " WHERE " + (table == "Dial" ? "DialCode = @Code" : "1 = 1")
+                + (criteria == null ? string.Empty : " AND " + criteria.Column + " IN @Values") + " ORDER BY ID";
+            List<object> entries = await Db.QueryAsync(entryType, sql, new { Code = code, criteria?.Values });
+            Dial result = (Dial)Activator.CreateInstance(dialType);
+            result.Fill(entries.Cast<DialEntry>());
+            return result;
+        }
+    }
+}
