@@ -135,7 +135,9 @@ namespace VELVITO.Library.Data
             object item = Activator.CreateInstance(type, true);
             for (int i = 0; i < reader.FieldCount; i++)
             {
+                // Read through the declaring type, which sees a private setter of a base class.
                 PropertyInfo property = type.GetProperty(reader.GetName(i), BindingFlags.Public | BindingFlags.Instance);
+                property = property?.DeclaringType.GetProperty(property.Name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
                 if (property != null && !reader.IsDBNull(i) && property.GetSetMethod(true) != null)
                 {
                     property.SetValue(item, Convert(reader.GetValue(i), property.PropertyType));
