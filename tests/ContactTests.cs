@@ -176,7 +176,7 @@ namespace BELSADEX.Tests
             Assert.Equal(showAll ? 8 : 5, vm.CountryDial.Count());
             vm.ShowAllCountries = !showAll;
             Assert.Equal(showAll ? 5 : 8, vm.CountryDial.Count());
-            Assert.Equal(3, vm.LegalFormDial.GetClone(true) is { } dial ? new[] { 101, 121, 107 }.Count(i => dial.GetEntry("ID", i) != null) : 0);
+            Assert.Equal("Joint-stock company", vm.LegalFormDial.GetEntry("ID", 121).Name);
             Assert.False(vm.VATNumVerifyCommand.CanExecute(ContactVATNumCountry.VerifyMode.Vies));
         }
 
