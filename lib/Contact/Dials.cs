@@ -1,4 +1,6 @@
+using System.Threading.Tasks;
 using AvalancheX.Tools;
+using VELVITO.Library.Data;
 
 namespace VELVITO.Library.Contact
 {
@@ -37,6 +39,28 @@ namespace VELVITO.Library.Contact
         public static VehicleModelDialEntry GetNullEntry()
         {
             return new VehicleModelDialEntry { Name = AvalancheX.Properties.Resources.NullValueItemName };
+        }
+    }
+
+    public sealed class ContactWebShopSettingDial : Dial<ContactWebShopSettingDial, ContactWebShopSettingEntry>
+    {
+    }
+
+    /// <summary>
+    /// A web shop of the owner, by its code (the shop's domain).
+    /// </summary>
+    public sealed class ContactWebShopSettingEntry : DialEntry
+    {
+    }
+
+    public sealed class ContactBranchInfoDial : Dial<ContactBranchInfoDial, DialEntry>
+    {
+        /// <summary>
+        /// Gets the branch's default catalog, int.MinValue when it has none.
+        /// </summary>
+        public static async Task<int> GetIDCatalogDefaultAsync(int idBranch)
+        {
+            return await Db.FirstAsync<int?>("SELECT IDCatalogDefault FROM ContactBranchInfo WHERE ID = @idBranch", new { idBranch }) ?? int.MinValue;
         }
     }
 }

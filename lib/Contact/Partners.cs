@@ -129,4 +129,69 @@ namespace VELVITO.Library.Contact
             return collection;
         }
     }
+
+    /// <summary>
+    /// A partner record of a contact: its partner type (IDObjectType) and whether it is selected.
+    /// </summary>
+    public sealed class Partner
+    {
+        public int IDPartner { get; private set; } = int.MinValue;
+
+        public int IDObjectType { get; private set; } = int.MinValue;
+
+        public bool Selected { get; private set; }
+    }
+
+    public static class PartnerCollection
+    {
+        /// <summary>
+        /// Gets the partner records of the contact; each other argument, when given, narrows them:
+        /// the contact's object type, the partner type, the partner, a partner they are linked to
+        /// by the link type, and only the selected ones.
+        /// </summary>
+        public static async Task<IEnumerable<Partner>> GetAsync(int idContact, int idContactType, int idPartnerType, int idPartner, int idPartnerLinked, int idPartnerLinkType, bool onlySelected)
+        {
+            return await Db.QueryAsync<Partner>(
+                "SELECT p.IDPartner, p.IDObjectType, p.Selected FROM Partner p JOIN Contact c ON c.IDContact = p.IDContact WHERE p.IDContact = @idContact"
+                + " AND COALESCE(@idContactType, c.IDObjectType) = c.IDObjectType AND COALESCE(@idPartnerType, p.IDObjectType) = p.IDObjectType"
+                + " AND COALESCE(@idPartner, p.IDPartner) = p.IDPartner AND (@onlySelected = 0 OR p.Selected = 1) AND (@idPartnerLinked IS NULL OR EXISTS"
+                + " (SELECT 1 FROM PartnerLink l WHERE l.IDPartner = p.IDPartner AND l.IDPartnerLinked = @idPartnerLinked AND COALESCE(@idPartnerLinkType, l.IDPartnerLinkType) = l.IDPartnerLinkType))",
+                new { idContact, idContactType, idPartnerType, idPartner, idPartnerLinked, idPartnerLinkType, onlySelected });
+        }
+    }
+
+    /// <summary>
+    /// Which side of a partner's links to read: where it links to others, where others link to
+    /// it, or both.
+    /// </summary>
+    public enum PartnerLinkDirection
+    {
+        Linked,
+        Linking,
+        Both
+    }
+
+    /// <summary>
+    /// A link of a partner: its type and the contact of the partner on the other side.
+    /// </summary>
+    public sealed class PartnerLinkInfo
+    {
+        public int IDPartnerLinkType { get; private set; } = int.MinValue;
+
+        public int IDContact { get; private set; } = int.MinValue;
+    }
+
+    public static class PartnerLinkCollection
+    {
+        /// <summary>
+        /// Gets the partner's links in the direction, each with the contact on its other side.
+        /// </summary>
+        public static async Task<IEnumerable<PartnerLinkInfo>> GetAsync(int idPartner, PartnerLinkDirection direction)
+        {
+            return await Db.QueryAsync<PartnerLinkInfo>(
+                "SELECT l.IDPartnerLinkType, p.IDContact FROM PartnerLink l JOIN Partner p ON p.IDPartner = CASE WHEN l.IDPartner = @idPartner THEN l.IDPartnerLinked ELSE l.IDPartner END"
+                + " WHERE (@linked AND l.IDPartner = @idPartner) OR (@linking AND l.IDPartnerLinked = @idPartner) ORDER BY l.IDPartnerLink",
+                new { idPartner, linked = direction != PartnerLinkDirection.Linking, linking = direction != PartnerLinkDirection.Linked });
+        }
+    }
 }

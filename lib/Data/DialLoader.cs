@@ -3,8 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using AvalancheX.Tools;
+using VELVITO.Library.BELSADEX.Sale;
 using VELVITO.Library.Contact;
 using VELVITO.Library.Core;
+using VELVITO.Library.Item;
+using VELVITO.Library.Sale;
+using VELVITO.Library.Store;
 
 namespace VELVITO.Library.Data
 {
@@ -18,10 +22,17 @@ namespace VELVITO.Library.Data
         private static readonly Dictionary<string, (string Table, Type Dial, Type Entry)> _dials = new Dictionary<string, (string, Type, Type)>
         {
             ["CountryX"] = ("Country", typeof(CountryDial), typeof(CountryDialEntry)),
+            ["CurrencyX"] = ("Currency", typeof(CurrencyDial), typeof(CurrencyDialEntry)),
             ["ObjectTypeX"] = ("Dial", typeof(ObjectType), typeof(DialEntry)),
             ["VehicleKindDialX"] = ("Dial", typeof(VehicleKindDial), typeof(DialEntry)),
             ["VehicleModelSerieDialX"] = ("VehicleModelSerie", typeof(VehicleModelSerieDial), typeof(VehicleModelSerieDialEntry)),
             ["VehicleModelDialX"] = ("VehicleModel", typeof(VehicleModelDial), typeof(VehicleModelDialEntry)),
+            ["UnitX"] = ("Dial", typeof(UnitDial), typeof(DialEntry)),
+            ["ContactLocationDialX"] = ("ContactLocation", typeof(ContactLocationDial), typeof(DialEntry)),
+            ["ContactWebShopSettingDialX"] = ("ContactWebShopSetting", typeof(ContactWebShopSettingDial), typeof(ContactWebShopSettingEntry)),
+            ["StoreInfoDialX"] = ("Store", typeof(StoreInfoDial), typeof(StoreInfoDialEntry)),
+            ["WorkSourceDialX"] = ("WorkSource", typeof(WorkSourceDial), typeof(WorkSourceEntry)),
+            ["WorkTypeDialX"] = ("Dial", typeof(WorkTypeDial), typeof(WorkTypeEntry)),
         };
 
         public static async Task<Dial> LoadAsync(string code, DialFilteringCriteria criteria)

@@ -38,7 +38,7 @@ INSERT INTO Dial (DialCode, ID, Code, Name) VALUES
 ('StateX', 0, 'OPEN', 'Open'),
 ('StateX', 10, 'CLOSED', 'Closed'),
 ('StoreExternalTypeX', 10, 'STORE', 'Stored'),
-('StoreExternalTypeX', 20, 'DISCARD', 'Discarded'),
+('StoreExternalTypeX', 20, 'VEHICLE', 'On the vehicle'),
 ('UnitX', 1, 'ks', 'pcs'),
 ('UnitX', 2, 'h', 'hour'),
 ('UnitX', 3, 'kpl', 'set'),
@@ -124,3 +124,56 @@ INSERT INTO Contact (IDContact, IDObjectType, Name, SPZ, IDVehicleBrand, IDVehic
 (20, 1200, '1AB2345', '1AB2345', 1, 1, 2, 1, 203, 125000);
 INSERT INTO Partner (IDPartner, IDContact, IDObjectType, Selected) VALUES (1, 4, 3010, 1), (2, 10, 3010, 1), (3, 11, 3010, 1), (4, 20, 3200, 1);
 INSERT INTO PartnerLink (IDPartner, IDPartnerLinked, IDPartnerLinkType) VALUES (4, 2, 3201);
+
+-- Area C: items, the SERVICE sortiment (30136) with its groups and service items, their parts and
+-- prices in CZK (1) and EUR (2). OSTZB and OSTSL are the general article and service.
+INSERT INTO Item (IDItem, IDObjectType, ItemCode, ItemName, IDUnit, OptimalAmount) VALUES
+(30001, 2100, 'OSTZB', 'General article', 1, NULL), (30002, 2100, 'OSTSL', 'General service', 2, NULL),
+(30011, 2110, 'PREZ', 'Tyre change', 1, 4), (30012, 2110, 'VYVAZ', 'Wheel balancing', 1, 4),
+(30013, 2110, 'GEO', 'Wheel alignment', 3, 1), (30014, 2110, 'CIST', 'Čištění kol', 1, 4),
+(30015, 2110, 'DUSIK', 'Nitrogen filling', 1, 4), (30016, 2110, 'DISK', 'Rim repair', 1, 0);
+INSERT INTO ItemSortiment (ID, IDParent, Name, ImageFileName, IDItem) VALUES
+(30136, NULL, 'Service', NULL, NULL),
+(30137, 30136, 'Tyres', 'tyres.png', NULL), (30138, 30136, 'Chassis', 'chassis.png', NULL), (30139, 30136, 'Cleaning', NULL, NULL),
+(30140, 30137, 'Tyre change', NULL, 30011), (30141, 30137, 'Wheel balancing', NULL, 30012), (30142, 30137, 'Extras', NULL, NULL),
+(30143, 30142, 'Nitrogen filling', NULL, 30015), (30144, 30138, 'Wheel alignment', NULL, 30013), (30145, 30138, 'Rim repair', NULL, 30016),
+(30146, 30139, 'Čištění kol', NULL, 30014);
+INSERT INTO ItemService (IDItem, IDItemServiceKind) VALUES (30002, 1), (30011, 1), (30012, 1), (30013, 1), (30014, 1), (30015, 2), (30016, 1);
+INSERT INTO ItemProp (IDItem, Property, Value) VALUES (30011, 'Duration', '20 min'), (30011, 'Largest rim', '22"');
+INSERT INTO ItemText (IDItem, TextType, Text) VALUES (30011, 'SHORT', 'Tyre change'), (30011, 'WEB', 'Tyre change on four wheels, fitting included');
+INSERT INTO ObjectAttributeTree (IDObject, Attribute, Value) VALUES (30011, 'Vehicle kind', 'Passenger car');
+INSERT INTO PriceListItemDetail (IDItem, Price, IDPriceRoundValue) VALUES (30011, 150, 2), (30012, 90, 2);
+INSERT INTO ItemPrice (IDItem, IDCurrency, Price) VALUES
+(30011, 1, 150), (30011, 2, 6.5), (30012, 1, 90), (30012, 2, 4), (30013, 1, 990), (30013, 2, 40),
+(30014, 1, 50), (30014, 2, 2), (30015, 1, 30), (30015, 2, 1.2), (30016, 1, 400), (30016, 2, 16);
+
+-- Area D: the disposal item and tyre items (goods, object type 2000) with their indexes, the
+-- branch catalog's sortiment 8S, and a service order of customer 10 for vehicle 20: tyre change
+-- with its work source, tyres shipped by the supplier, and the vehicle's tyres in the wheel store.
+INSERT INTO Dial (DialCode, ID, Code, Name) VALUES ('ObjectTypeX', 2000, 'GOODS', 'Goods item');
+INSERT INTO Item (IDItem, IDObjectType, ItemCode, ItemName, IDUnit, OptimalAmount) VALUES
+(50001, 2110, 'LIKV', 'Tyre disposal', 1, NULL), (50011, 2000, 'MI2055516V', 'Michelin Primacy 4 205/55 R16 91V', 1, NULL),
+(50012, 2000, 'CO2055516V', 'Continental PremiumContact 6 205/55 R16 94V', 1, NULL), (50013, 2000, 'CO2055516H', 'Continental WinterContact TS 870 205/55 R16 91H', 1, NULL),
+(50014, 2000, 'NO2055516T', 'Nokian Hakka Van 205/55 R16 100T', 1, NULL), (50015, 2000, 'MI2254517W', 'Michelin Pilot Sport 5 225/45 R17 94W', 1, NULL);
+INSERT INTO ItemPrice (IDItem, IDCurrency, Price) VALUES (50001, 1, 60), (50011, 1, 2500), (50012, 1, 2700), (50013, 1, 2900), (50014, 1, 3100), (50015, 1, 3900);
+INSERT INTO ItemPneu (IDItem, Width, Profile, Diameter, BrandModel, IndexKg, IndexSpeed) VALUES
+(50011, '205', '55', '16', 'Michelin Primacy 4', '91', 'V'), (50012, '205', '55', '16', 'Continental PremiumContact 6', '94', 'V'),
+(50013, '205', '55', '16', 'Continental WinterContact TS 870', '91', 'H'), (50014, '205', '55', '16', 'Nokian Hakka Van', '100', 'T'),
+(50015, '225', '45', '17', 'Michelin Pilot Sport 5', '94', 'W');
+INSERT INTO ItemPneuPropValue (PropCode, Code, Name) VALUES
+('IndexKg', '91', '91'), ('IndexKg', '94', '94'), ('IndexKg', '100', '100'),
+('INDEX', 'H', '210 km/h (H)'), ('INDEX', 'T', '190 km/h'), ('INDEX', 'V', '240 km/h (V)'), ('INDEX', 'W', '270 km/h (W)');
+INSERT INTO Hierarchy (ID, IDCatalog, IDHierarchyType, FullCode, Name) VALUES (30136, 1, 30, '8S', 'Service');
+INSERT INTO OrderOut (IDDoc, IDDocType, DocNumber, IDOwner, IDBranch, IDState, IDUserCreate, CreateTime, IDOrderingType, IDCurrency, IDTaxRule, IDCustomer, IDCustomerObjectType,
+    CustomerName, IDVehicle, VehicleSPZ) VALUES
+(50000, 10003, 'SO202600001', 1, 2, 0, 1, '2026-11-20 09:00:00', 10, 1, 1, 10, 1001, 'Novak Transport s.r.o.', 20, '1AB2345');
+INSERT INTO DocDate (IDDoc, IDDocDateType, Date) VALUES (50000, 10010, '2026-11-20 00:00:00'), (50000, 10020, '2026-11-20 00:00:00');
+INSERT INTO OrderOutFlow (ID, IDDoc, RowNumber, IDItem, ItemCode, ItemName, Amount, AmountBackorder, Price, IDStore, B2CFlowStateCode, IsFlowWorkSourceRelevant) VALUES
+(50101, 50000, 1, 30011, 'PREZ', 'Tyre change', 4, 0, 150, NULL, NULL, 1),
+(50102, 50000, 2, 50011, 'MI2055516V', 'Michelin Primacy 4 205/55 R16 91V', 4, 4, 2500, 2, 'Shipped', 0);
+INSERT INTO FlowWorkSource (IDFlow, IDWorkSource) VALUES (50101, 1);
+INSERT INTO StoreExternal (ID, IDContactVehicle, IDStoreExternalType, IDSeason, PneuDimension, PneuBrandModel, ItemDiscTypeCode, TreadDepth, IDContactLocation) VALUES
+(50201, 20, 10, 2, '205/55 R16 91H', 'Continental WinterContact TS 870', 'AL', 6.5, 1), (50202, 20, 10, 2, '205/55 R16 91H', 'Continental WinterContact TS 870', 'AL', 6.5, 1),
+(50203, 20, 10, 2, '205/55 R16 91H', 'Continental WinterContact TS 870', 'AL', 3, 1), (50204, 20, 10, 2, '205/55 R16 91H', 'Continental WinterContact TS 870', 'AL', 3, 1),
+(50205, 20, 20, 1, '205/55 R16 94V', 'Continental PremiumContact 6', 'AL', 5, NULL), (50206, 20, 20, 1, '205/55 R16 94V', 'Continental PremiumContact 6', 'AL', 5, NULL),
+(50207, 20, 20, 1, '205/55 R16 94V', 'Continental PremiumContact 6', 'AL', 5, NULL), (50208, 20, 20, 1, '205/55 R16 94V', 'Continental PremiumContact 6', 'AL', 5, NULL);

@@ -249,11 +249,11 @@ namespace VELVITO.ViewModels.BELSADEX.Sale
         }
 
         /// <summary>
-        /// Only items in the list view count; tile-view items are groups and are never selected.
+        /// Only items in the list view count; groups, which a preset amount reaches too, never do.
         /// </summary>
         private FlowItemServiceInfo[] GetSelectedFlowItemServiceInfoList()
         {
-            return LevelFlowItemServiceInfoCollection.Where(i => i.Amount > 0.0M).ToArray();
+            return LevelFlowItemServiceInfoCollection.Where(i => !i.IsGroupItem && i.Amount > 0.0M).ToArray();
         }
 
         public string GetCurrencySymbol(int idCurrency)

@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml;
 using VELVITO.Library.Core;
 using VELVITO.Library.Common;
 using VELVITO.Library.Contact;
@@ -625,7 +626,9 @@ namespace VELVITO.ViewModels.BELSADEX.Sale
 				{ "IDCurrency", Model.DocBizCond.IDCurrency },
 				{ "IDContactCustomer", Model.IDCustomer },
 				{ "IDTaxRule", Model.IDTaxRule },
-				{ "VATDate", Model.VATDate }
+				{ "VATDate", Model.VATDate },
+				{ "IDParent", idParent },
+				{ "Amount", amount }
 			};
 
 			var flowItemServiceInfoList = await ShowView<FlowItemServiceInfo[]>(new ViewCriteria(view, parameters));

@@ -1,0 +1,449 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading.Tasks;
+using AvalancheX;
+using AvalancheX.Business;
+using AvalancheX.Client;
+using AvalancheX.Components;
+using AvalancheX.Data;
+using AvalancheX.Validation;
+using VELVITO.Library.BELSADEX.Contact;
+using VELVITO.Library.Data;
+using VELVITO.Library.Doc;
+
+namespace VELVITO.Library.BELSADEX.Sale
+{
+    /// <summary>
+    /// The business conditions of an order: its ordering type and currency.
+    /// </summary>
+    public sealed record DocBizCond(int IDOrderingType, int IDCurrency);
+
+    /// <summary>
+    /// A contact in a role of an order: the customer, or the vehicle (object type 1200).
+    /// </summary>
+    public sealed record DocContactRole(int IDContact, int IDContactObjectType, string ContactName);
+
+    /// <summary>
+    /// A work source chosen for a line of an order.
+    /// </summary>
+    public sealed record FlowWorkSource(int IDFlow, int IDWorkSource);
+
+    /// <summary>
+    /// A service order (document type 10003) of a branch, stored in table OrderOut: its customer
+    /// and vehicle, its lines and the vehicle's tyres kept in the wheel store. State 0 is open,
+    /// 10 closed and -1 deleted; only an open order can be changed.
+    /// </summary>
+    public sealed class OrderOut : BusinessBase<OrderOut>
+    {
+        private static readonly string[] Columns = ["IDDocType", "DocNumber", "IDOwner", "IDBranch", "IDState", "IDUserCreate", "CreateTime", "IDOrderingType", "IDCurrency",
+            "IDTaxRule", "IDCustomer", "IDCustomerObjectType", "CustomerName", "IDVehicle", "VehicleSPZ", "KMStateUpdated"];
+
+        /// <summary>
+        /// The general article and the general service, lines whose name the user writes.
+        /// </summary>
+        private static readonly string[] GeneralItemCodes = ["OSTZB", "OSTSL"];
+
+        /// <summary>
+        /// The item of the line that charges the disposal of the discarded tyres.
+        /// </summary>
+        private const string DiscardingItemCode = "LIKV";
+
+        private OrderOut()
+        {
+        }
+
+        public int IDDoc { get => Get(int.MinValue); private set => Set(value); }
+
+        public int IDDocType { get => Get(int.MinValue); private set => Set(value); }
+
+        public string DocNumber { get => Get(string.Empty); private set => Set(value); }
+
+        public int IDOwner { get => Get(int.MinValue); private set => Set(value); }
+
+        public int IDBranch { get => Get(int.MinValue); private set => Set(value); }
+
+        public int IDState { get => Get(int.MinValue); private set => Set(value); }
+
+        public int IDUserCreate { get => Get(int.MinValue); private set => Set(value); }
+
+        public DateTime CreateTime { get => Get(DateTime.MinValue); private set => Set(value); }
+
+        public int IDOrderingType { get => Get(int.MinValue); private set => Set(value); }
+
+        public int IDCurrency { get => Get(int.MinValue); private set => Set(value); }
+
+        /// <summary>
+        /// Gets the tax rule (TaxTypeX): 1 domestic, 2 EU reverse charge.
+        /// </summary>
+        public int IDTaxRule { get => Get(int.MinValue); private set => Set(value); }
+
+        public int IDCustomer { get => Get(int.MinValue); private set => Set(value); }
+
+        public int IDCustomerObjectType { get => Get(int.MinValue); private set => Set(value); }
+
+        public string CustomerName { get => Get(string.Empty); private set => Set(value); }
+
+        public string CustomerVATNum { get => Get(string.Empty); private set => Set(value); }
+
+        public int IDVehicle { get => Get(int.MinValue); private set => Set(value); }
+
+        public string VehicleSPZ { get => Get(string.Empty); private set => Set(value); }
+
+        public bool KMStateUpdated { get => Get(false); private set => Set(value); }
+
+        /// <summary>
+        /// Gets the VAT date, the document's date of type 10010.
+        /// </summary>
+        public DateTime VATDate { get; private set; }
+
+        public DocBizCond DocBizCond => new DocBizCond(IDOrderingType, IDCurrency);
+
+        public DocContactRole DocContactRoleCustomer => new DocContactRole(IDCustomer, IDCustomerObjectType, CustomerName);
+
+        public DocContactRole DocContactRoleVehicle => new DocContactRole(IDVehicle, 1200, VehicleSPZ);
+
+        public OrderOutPartCollection<OrderOutFlow> FlowCollection { get; private set; }
+
+        public OrderOutFlowStoreExternalCollection OrderOutFlowStoreExternalCollection { get; private set; }
+
+        public IEnumerable<FlowWorkSource> FlowWorkSourceCollection => FlowCollection.SelectMany(f => f.IDWorkSourceList.Select(i => new FlowWorkSource(f.ID, i)));
+
+        public bool HasDocContactRoleVehicle => IDVehicle != int.MinValue;
+
+        public bool CanEditVehicle => !IsReadOnly;
+
+        public bool IsClosable => IDState == 0 && !IsNew && IsValid;
+
+        /// <summary>
+        /// Gets a value indicating whether the user may keep a past VAT date: only within the 15
+        /// days in which a tax document may still be issued for it.
+        /// </summary>
+        public bool CanRefuseVATChange => VATDate >= DateTimeSupport.CESTToday.AddDays(-15);
+
+        public bool IsFlowWorkSourceRequired => FlowCollection.Any(i => i.IsFlowWorkSourceRelevant && i.IDWorkSourceList.Length == 0);
+
+        public bool IsOrderOutFlowWithAmountBackorderConfirmRequired => FlowCollection.Any(i => i.AmountBackorder > 0);
+
+        private OrderOutFlow DiscardingFlow => FlowCollection.FirstOrDefault(i => i.ItemCode == DiscardingItemCode);
+
+        /// <summary>
+        /// Makes a new open order of the signed-in user, numbered within the branch and year, dated
+        /// today, in the home currency (CZK).
+        /// </summary>
+        public static async Task<OrderOut> NewAsync(int idDocType, int idBranch, int idOwner, int idOrderingType)
+        {
+            DateTime now = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, "Europe/Prague");
+            var args = new { idDocType, idBranch, Year = now.Year.ToString() };
+            int number = await Db.FirstAsync<int>("SELECT COUNT(*) + 1 FROM OrderOut WHERE IDDocType = @idDocType AND IDBranch = @idBranch AND strftime('%Y', CreateTime) = @Year", args);
+            OrderOut orderOut = new OrderOut
+            {
+                IDDocType = idDocType, IDBranch = idBranch, IDOwner = idOwner, IDOrderingType = idOrderingType, IDState = 0, DocNumber = $"SO{now.Year}{number:D5}",
+                IDUserCreate = ApplicationContext.User.Identity.IDUser, CreateTime = now, VATDate = now.Date,
+                IDCurrency = await Db.FirstAsync<int>("SELECT ID FROM Currency WHERE Code = 'CZK'")
+            };
+            await orderOut.LoadPartsAsync();
+            return orderOut;
+        }
+
+        public static async Task<OrderOut> GetAsync(int idDoc)
+        {
+            OrderOut orderOut = await Db.FirstAsync<OrderOut>("SELECT o.*, c.VATNum AS CustomerVATNum FROM OrderOut o LEFT JOIN Contact c ON c.IDContact = o.IDCustomer WHERE o.IDDoc = @idDoc", new { idDoc });
+            await orderOut.LoadPartsAsync();
+            orderOut.MarkOld();
+            return orderOut;
+        }
+
+        /// <summary>
+        /// Gets the broken rules: an order needs a customer, and every line a positive amount.
+        /// </summary>
+        public override IEnumerable<IDataMessage> GetAllMessages()
+        {
+            if (IDCustomer == int.MinValue)
+            {
+                yield return new DataMessage(RuleSeverity.Error, "The order has no customer.");
+            }
+            if (FlowCollection.Any(i => i.Amount <= 0))
+            {
+                yield return new DataMessage(RuleSeverity.Error, "Every line needs a positive amount.");
+            }
+        }
+
+        /// <summary>
+        /// Reads the document's dates again.
+        /// </summary>
+        public async Task LoadDocDateCollectionAsync()
+        {
+            VATDate = await Db.FirstAsync<DateTime?>("SELECT Date FROM DocDate WHERE IDDoc = @IDDoc AND IDDocDateType = 10010", this) ?? VATDate;
+        }
+
+        /// <summary>
+        /// Sets the customer with its VAT number; one with a VAT number of another EU country buys
+        /// under the reverse charge.
+        /// </summary>
+        public async Task SetDocContactRoleCustomerAsync(int idContact, int idContactType, string name)
+        {
+            var args = new { idContact };
+            IDCustomer = idContact;
+            IDCustomerObjectType = idContactType;
+            CustomerName = name ?? string.Empty;
+            CustomerVATNum = await Db.FirstAsync<string>("SELECT VATNum FROM Contact WHERE IDContact = @idContact", args) ?? string.Empty;
+            IDTaxRule = idContact == int.MinValue ? int.MinValue : await Db.FirstAsync<int>(
+                "SELECT CASE WHEN n.EU = 1 AND c.IDCountry <> 203 AND COALESCE(c.VATNum, '') <> '' THEN 2 ELSE 1 END FROM Contact c LEFT JOIN Country n ON n.ID = c.IDCountry WHERE c.IDContact = @idContact", args);
+        }
+
+        /// <summary>
+        /// Sets the vehicle (a contact of object type 1200), with its owner as customer when asked;
+        /// another vehicle brings its own tyres of the wheel store.
+        /// </summary>
+        public async Task SetDocContactRoleVehicleAsync(int idContact, int idContactObjectType, string spz, bool kmStateUpdated, bool setOwnerAsCustomer)
+        {
+            if (idContactObjectType != 1200)
+            {
+                throw new ArgumentOutOfRangeException(nameof(idContactObjectType));
+            }
+            bool isOtherVehicle = idContact != IDVehicle;
+            IDVehicle = idContact;
+            VehicleSPZ = spz ?? string.Empty;
+            KMStateUpdated = kmStateUpdated;
+            if (setOwnerAsCustomer)
+            {
+                PartnerVehicleLink owner = (await PartnerVehicleEdit.GetAsync(idContact)).PartnerVehicleLink;
+                await SetDocContactRoleCustomerAsync(owner.IDContactOwner, owner.IDContactTypeOwner, owner.OwnerName);
+            }
+            if (isOtherVehicle)
+            {
+                await LoadOrderOutFlowStoreExternalCollectionAsync();
+            }
+        }
+
+        /// <summary>
+        /// Gets a value indicating whether the customer's VAT number is to be checked: the customer
+        /// is a company (1001) with a VAT number.
+        /// </summary>
+        public bool CanVATNumCheck()
+        {
+            return IDCustomerObjectType == 1001 && !string.IsNullOrEmpty(CustomerVATNum);
+        }
+
+        /// <summary>
+        /// Adds the items: each to the line of the same item (Add adds the amount, Replace sets it)
+        /// or as a new line; then saves the order when it is valid.
+        /// </summary>
+        public async Task<OrderOut> AddOrderOutFlowAsync(AddOrderOutFlowData[] data)
+        {
+            foreach (AddOrderOutFlowData item in data)
+            {
+                OrderOutFlow flow = FlowCollection.FirstOrDefault(i => i.IDItem == item.IDItem && i.IDFlowMain == item.IDFlowMain)
+                    ?? await AddNewFlowAsync(item.IDItem, item.IDFlowMain, item.ItemAction, item.ItemNameAlt);
+                flow.Amount = item.AmountAction == OrderOutFlowAmountAction.Add ? flow.Amount + item.Amount : item.Amount;
+            }
+            return IsSavable ? await SaveAsync() : this;
+        }
+
+        public bool CanAddGeneralItemOrderOutFlow(string itemCode)
+        {
+            return !IsReadOnly && GeneralItemCodes.Contains(itemCode);
+        }
+
+        /// <summary>
+        /// Adds a new line of one piece of the general item; then saves the order when it is valid.
+        /// </summary>
+        public async Task<OrderOut> AddGeneralItemOrderOutFlowAsync(string itemCode)
+        {
+            (await AddNewFlowAsync(await GetIDItemAsync(itemCode), int.MinValue, OrderOutFlowItemAction.Supply, string.Empty)).Amount = 1;
+            return IsSavable ? await SaveAsync() : this;
+        }
+
+        public bool CanItemDescrAlt(OrderOutFlow orderOutFlow)
+        {
+            return !IsReadOnly && GeneralItemCodes.Contains(orderOutFlow.ItemCode);
+        }
+
+        public bool CanSetOrderOutFlowWorkSource(OrderOutFlow orderOutFlow)
+        {
+            return !IsReadOnly && orderOutFlow?.IsFlowWorkSourceRelevant == true;
+        }
+
+        /// <summary>
+        /// Gets the parameters of the work source view: the line, its work sources and note.
+        /// </summary>
+        public ParameterMap GetOrderOutFlowWorkSourceParams(OrderOutFlow orderOutFlow)
+        {
+            return new ParameterMap { { "IDFlow", orderOutFlow.ID }, { "IDWorkSourceList", orderOutFlow.IDWorkSourceList }, { "WorkSourceNote", orderOutFlow.WorkSourceNote } };
+        }
+
+        public void SetSelectedFlowWorkSource(OrderOutFlow orderOutFlow, string note, int[] idWorkSourceList)
+        {
+            orderOutFlow.WorkSourceNote = note ?? string.Empty;
+            orderOutFlow.IDWorkSourceList = idWorkSourceList ?? [];
+        }
+
+        public bool HasZeroPriceFlows()
+        {
+            return FlowCollection.Any(i => i.Price == 0);
+        }
+
+        public bool CanAddOrderOutFlowStoreExternalFromFlowOrderOut(int idStoreExternalType)
+        {
+            return OrderOutFlowStoreExternalCollection.CanAddNew(idStoreExternalType) && FlowCollection.Any(i => i.PneuDimension != string.Empty);
+        }
+
+        /// <summary>
+        /// Adds a tyre of the type for each piece of the order's tyre lines.
+        /// </summary>
+        public async Task AddOrderOutFlowStoreExternalFromFlowOrderOutAsync(int idStoreExternalType)
+        {
+            foreach (OrderOutFlow flow in FlowCollection.Where(i => i.PneuDimension != string.Empty).ToList())
+            {
+                for (int i = 0; i < flow.Amount; i++)
+                {
+                    (await OrderOutFlowStoreExternalCollection.AddNewAsync(idStoreExternalType)).SetPneu(flow.PneuDimension, flow.PneuBrandModel);
+                }
+            }
+        }
+
+        public bool CanSwapOrderOutFlowStoreExternalCollection()
+        {
+            return OrderOutFlowStoreExternalCollection.Any(i => i.CanSwap());
+        }
+
+        public async Task SwapOrderOutFlowStoreExternalCollectionAsync()
+        {
+            foreach (OrderOutFlowStoreExternal item in OrderOutFlowStoreExternalCollection.Where(i => i.CanSwap()).ToList())
+            {
+                await item.SwapAsync();
+            }
+        }
+
+        public bool CanResetOrderOutFlowStoreExternalCollection()
+        {
+            return !IsReadOnly && OrderOutFlowStoreExternalCollection.Count > 0;
+        }
+
+        /// <summary>
+        /// Takes all the vehicle's tyres out of the wheel store (the customer takes them away).
+        /// </summary>
+        public void ResetOrderOutFlowStoreExternalCollection()
+        {
+            foreach (OrderOutFlowStoreExternal item in OrderOutFlowStoreExternalCollection.ToList())
+            {
+                item.DeleteOrderOutFlowStoreExternal();
+            }
+        }
+
+        /// <summary>
+        /// Gets a value indicating whether the disposal line is missing for tyres discarded here.
+        /// </summary>
+        public bool CanAddDiscardingOrderOutFlow()
+        {
+            return !IsReadOnly && DiscardingFlow == null && OrderOutFlowStoreExternalCollection.Any(i => i.IsDiscarded);
+        }
+
+        /// <summary>
+        /// Adds the disposal line, one piece for each discarded tyre.
+        /// </summary>
+        public async Task<OrderOut> AddDiscardingOrderOutFlowAsync()
+        {
+            (await AddNewFlowAsync(await GetIDItemAsync(DiscardingItemCode), int.MinValue, OrderOutFlowItemAction.Supply, string.Empty)).Amount
+                = OrderOutFlowStoreExternalCollection.Count(i => i.IsDiscarded);
+            return this;
+        }
+
+        public bool CanDeleteDiscardingOrderOutFlow()
+        {
+            return !IsReadOnly && DiscardingFlow != null && !OrderOutFlowStoreExternalCollection.Any(i => i.IsDiscarded);
+        }
+
+        public void DeleteDiscardingOrderOutFlow()
+        {
+            DiscardingFlow.DeleteFlow();
+        }
+
+        public bool CanClose()
+        {
+            return IDState == 0 && FlowCollection.Count > 0;
+        }
+
+        public async Task CloseAsync()
+        {
+            await Db.ExecuteAsync("UPDATE OrderOut SET IDState = 10 WHERE IDDoc = @IDDoc", this);
+            IDState = 10;
+            IsReadOnly = FlowCollection.IsReadOnly = OrderOutFlowStoreExternalCollection.IsReadOnly = true;
+            MarkOld();
+        }
+
+        public bool CanDeleteDoc()
+        {
+            return !IsNew && IDState == 0;
+        }
+
+        /// <summary>
+        /// Marks the order deleted; saving it sets its state to -1.
+        /// </summary>
+        public void DeleteDoc()
+        {
+            MarkDeleted();
+        }
+
+        protected override async Task InsertAsync()
+        {
+            IDDoc = await Db.InsertAsync("INSERT INTO OrderOut (" + string.Join(", ", Columns) + ") VALUES (" + string.Join(", ", Columns.Select(i => "@" + i)) + ")", this);
+            await DocDateUpdate.ExecuteAsync(IDDoc, 10010, VATDate);
+            await DocDateUpdate.ExecuteAsync(IDDoc, 10020, VATDate);
+            await FlowCollection.SaveAsync();
+            await OrderOutFlowStoreExternalCollection.SaveAsync();
+        }
+
+        protected override async Task UpdateAsync()
+        {
+            await Db.ExecuteAsync("UPDATE OrderOut SET " + string.Join(", ", Columns.Select(i => i + " = @" + i)) + " WHERE IDDoc = @IDDoc", this);
+            await FlowCollection.SaveAsync();
+            await OrderOutFlowStoreExternalCollection.SaveAsync();
+        }
+
+        protected override Task DeleteAsync()
+        {
+            return Db.ExecuteAsync("UPDATE OrderOut SET IDState = -1 WHERE IDDoc = @IDDoc", this);
+        }
+
+        private static Task<int> GetIDItemAsync(string itemCode)
+        {
+            return Db.FirstAsync<int>("SELECT IDItem FROM Item WHERE ItemCode = @itemCode", new { itemCode });
+        }
+
+        private async Task<OrderOutFlow> AddNewFlowAsync(int idItem, int idFlowMain, OrderOutFlowItemAction itemAction, string itemNameAlt)
+        {
+            int rowNumber = FlowCollection.Select(i => i.RowNumber).DefaultIfEmpty(0).Max() + 1;
+            OrderOutFlow flow = await OrderOutFlow.NewAsync(idItem, IDCurrency, itemAction, rowNumber, idFlowMain, itemNameAlt);
+            FlowCollection.Add(flow);
+            return flow;
+        }
+
+        private async Task LoadPartsAsync()
+        {
+            IsReadOnly = IDState != 0;
+            await LoadDocDateCollectionAsync();
+            FlowCollection = Attach(new OrderOutPartCollection<OrderOutFlow>(this, await OrderOutFlow.GetListAsync(IDDoc)));
+            await LoadOrderOutFlowStoreExternalCollectionAsync();
+        }
+
+        private async Task LoadOrderOutFlowStoreExternalCollectionAsync()
+        {
+            OrderOutFlowStoreExternalCollection = Attach(new OrderOutFlowStoreExternalCollection(this, await OrderOutFlowStoreExternal.GetListAsync(IDVehicle, IDDoc)));
+        }
+
+        /// <summary>
+        /// Takes the changes of the part list, its items and its count, as changes of the order.
+        /// </summary>
+        private T Attach<T>(T collection)
+            where T : INotifyChildChanged, INotifyCollectionChanged
+        {
+            collection.ChildChanged += OnChildChanged;
+            collection.CollectionChanged += (sender, e) => OnChildChanged(sender, new ChildChangedEventArgs(sender, new PropertyChangedEventArgs("Count")));
+            return collection;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using AvalancheX.Tools;
+
+namespace VELVITO.Library.Item
+{
+    public sealed class UnitDial : Dial<UnitDial, DialEntry>
+    {
+    }
+}
