@@ -72,6 +72,21 @@ namespace VELVITO.Library.Contact
         }
     }
 
+    public static class PartnerVehicleQuickSearch
+    {
+        /// <summary>
+        /// Finds the vehicles whose plate contains the text (spaces left out); gives back
+        /// &lt;Contacts&gt;&lt;Contact IDContact IDContactOwner SPZ/&gt;&lt;/Contacts&gt;.
+        /// </summary>
+        public static async Task<string> ExecuteAsync(string spz)
+        {
+            List<int> ids = await Db.QueryAsync<int>("SELECT IDContact FROM Contact WHERE IDObjectType = 1200 AND REPLACE(SPZ, ' ', '') LIKE @Pattern",
+                new { Pattern = "%" + (spz ?? string.Empty).Replace(" ", string.Empty) + "%" });
+            return new XElement("Contacts", (await PartnerVehicleInfoCollection.GetAsync(ids.ToArray(), int.MinValue)).Select(i => new XElement("Contact",
+                new XAttribute("IDContact", i.IDContact), new XAttribute("IDContactOwner", i.IDContactOwner), new XAttribute("SPZ", i.SPZ)))).ToString();
+        }
+    }
+
     /// <summary>
     /// A vehicle contact as a list shows it.
     /// </summary>

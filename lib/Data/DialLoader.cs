@@ -32,6 +32,7 @@ namespace VELVITO.Library.Data
             ["ContactWebShopSettingDialX"] = ("ContactWebShopSetting", typeof(ContactWebShopSettingDial), typeof(ContactWebShopSettingEntry)),
             ["StoreInfoDialX"] = ("Store", typeof(StoreInfoDial), typeof(StoreInfoDialEntry)),
             ["WorkSourceDialX"] = ("WorkSource", typeof(WorkSourceDial), typeof(WorkSourceEntry)),
+            ["WorkSourceTypeDialX"] = ("WorkSourceType", typeof(WorkSourceTypeDial), typeof(WorkSourceTypeEntry)),
             ["WorkTypeDialX"] = ("Dial", typeof(WorkTypeDial), typeof(WorkTypeEntry)),
         };
 

@@ -67,7 +67,8 @@ CREATE TABLE ItemPrice (IDItem INTEGER NOT NULL REFERENCES Item, IDCurrency INTE
 -- with its customer and vehicle, its dates (10010 VAT date, 10020 due date) and lines.
 CREATE TABLE OrderOut (IDDoc INTEGER PRIMARY KEY, IDDocType INTEGER NOT NULL, DocNumber TEXT NOT NULL, IDOwner INTEGER NOT NULL, IDBranch INTEGER NOT NULL, IDState INTEGER NOT NULL,
     IDUserCreate INTEGER, CreateTime TEXT NOT NULL, IDOrderingType INTEGER, IDCurrency INTEGER, IDTaxRule INTEGER, IDCustomer INTEGER, IDCustomerObjectType INTEGER, CustomerName TEXT,
-    IDVehicle INTEGER, VehicleSPZ TEXT, KMStateUpdated INTEGER NOT NULL DEFAULT 0);
+    IDVehicle INTEGER, VehicleSPZ TEXT, KMStateUpdated INTEGER NOT NULL DEFAULT 0,
+    Flag INTEGER NOT NULL DEFAULT 0, DocNote TEXT, NoteInternal TEXT, VehicleDriverName TEXT, VehicleDriverPhone TEXT);
 CREATE TABLE DocDate (IDDoc INTEGER NOT NULL, IDDocDateType INTEGER NOT NULL, Date TEXT NOT NULL, PRIMARY KEY (IDDoc, IDDocDateType));
 CREATE TABLE OrderOutFlow (ID INTEGER PRIMARY KEY, IDDoc INTEGER NOT NULL REFERENCES OrderOut, RowNumber INTEGER NOT NULL, IDFlowMain INTEGER, IDItem INTEGER NOT NULL, ItemCode TEXT NOT NULL,
     ItemName TEXT NOT NULL, ItemNameAlt TEXT, Amount REAL NOT NULL, AmountBackorder REAL NOT NULL DEFAULT 0, Price REAL NOT NULL, IDStore INTEGER, B2CFlowStateCode TEXT,
@@ -87,3 +88,21 @@ CREATE TABLE ItemPneuPropValue (PropCode TEXT NOT NULL, Code TEXT NOT NULL, Name
 CREATE VIEW ItemPneuInfo AS SELECT IDItem, Width || '/' || Profile || ' R' || Diameter || ' ' || IndexKg || IndexSpeed AS PneuDimension, BrandModel AS PneuBrandModel FROM ItemPneu;
 -- Catalog hierarchies by full code; type 30 holds the sortiments.
 CREATE TABLE Hierarchy (ID INTEGER PRIMARY KEY, IDCatalog INTEGER NOT NULL, IDHierarchyType INTEGER NOT NULL, FullCode TEXT NOT NULL, Name TEXT NOT NULL);
+
+-- Area E: work plans. A work requirement is what a plan is for: a simple one (IDDoc NULL, a plan
+-- without an order) or a work line of a service order (a flow work: IDDoc, RowNumber, IDState 0, -1
+-- deleted; its IDWorkRequirement is the line's IDFlow). A work plan books a work source for the
+-- work from DateTimeFrom till DateTimeTill; IDState 0 planned, -1 deleted. The order's work flag is
+-- OrderOut.Flag & 7 (OrderOutWorkFlagFullDialX: 0 none, 1 waiting, 2 in progress, 4 done).
+CREATE TABLE WorkRequirement (IDWorkRequirement INTEGER PRIMARY KEY, IDDoc INTEGER REFERENCES OrderOut, RowNumber INTEGER, IDState INTEGER NOT NULL DEFAULT 0, Note TEXT);
+CREATE TABLE WorkPlan (IDWorkPlan INTEGER PRIMARY KEY, IDWorkRequirement INTEGER NOT NULL REFERENCES WorkRequirement, IDWorkType INTEGER, IDWorkSource INTEGER, WorkCode TEXT,
+    WorkName TEXT, Description TEXT, DateTimeFrom TEXT NOT NULL, DateTimeTill TEXT NOT NULL, IDState INTEGER NOT NULL DEFAULT 0);
+
+-- Area A/W/S: documents, the wheel store and the sale board. The web shop an order came from;
+-- DocInfo shows a document with its date, work flag, total without VAT and the day of its first
+-- planned work.
+ALTER TABLE OrderOut ADD COLUMN IDContactWebShopSetting INTEGER;
+CREATE VIEW DocInfo AS SELECT o.*, o.IDDocType AS IDObjectType, o.CreateTime AS DocDate, o.Flag & 7 AS IDWorkFlag,
+    (SELECT COALESCE(SUM(f.Amount * f.Price), 0) FROM OrderOutFlow f WHERE f.IDDoc = o.IDDoc) AS Total,
+    (SELECT date(MIN(p.DateTimeFrom)) FROM WorkPlan p JOIN WorkRequirement r ON r.IDWorkRequirement = p.IDWorkRequirement
+        WHERE r.IDDoc = o.IDDoc AND p.IDState <> -1 AND r.IDState <> -1) AS WorkPlanDate FROM OrderOut o;

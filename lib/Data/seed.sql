@@ -177,3 +177,11 @@ INSERT INTO StoreExternal (ID, IDContactVehicle, IDStoreExternalType, IDSeason, 
 (50203, 20, 10, 2, '205/55 R16 91H', 'Continental WinterContact TS 870', 'AL', 3, 1), (50204, 20, 10, 2, '205/55 R16 91H', 'Continental WinterContact TS 870', 'AL', 3, 1),
 (50205, 20, 20, 1, '205/55 R16 94V', 'Continental PremiumContact 6', 'AL', 5, NULL), (50206, 20, 20, 1, '205/55 R16 94V', 'Continental PremiumContact 6', 'AL', 5, NULL),
 (50207, 20, 20, 1, '205/55 R16 94V', 'Continental PremiumContact 6', 'AL', 5, NULL), (50208, 20, 20, 1, '205/55 R16 94V', 'Continental PremiumContact 6', 'AL', 5, NULL);
+
+-- Area E: order 50000 waits (work flag 1) for its tyre change on bay 1, planned on 20 Nov 2026
+-- 10-11; a simple plan (no order) books mechanic 3 for training 13-15 the same day.
+UPDATE OrderOut SET Flag = 1, DocNote = 'Customer waits', VehicleDriverName = 'Petr Novak', VehicleDriverPhone = '+420 601 111 222' WHERE IDDoc = 50000;
+INSERT INTO WorkRequirement (IDWorkRequirement, IDDoc, RowNumber, IDState, Note) VALUES (1, NULL, NULL, 0, NULL), (50301, 50000, 1, 0, NULL);
+INSERT INTO WorkPlan (IDWorkPlan, IDWorkRequirement, IDWorkType, IDWorkSource, WorkCode, WorkName, Description, DateTimeFrom, DateTimeTill, IDState) VALUES
+(1, 1, 2, 3, 'SRV', 'Training', 'Mechanic training', '2026-11-20 13:00:00', '2026-11-20 15:00:00', 0),
+(50311, 50301, 1, 1, 'MNT', 'Tyre change', NULL, '2026-11-20 10:00:00', '2026-11-20 11:00:00', 0);

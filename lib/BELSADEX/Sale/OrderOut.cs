@@ -10,7 +10,9 @@ using AvalancheX.Client;
 using AvalancheX.Components;
 using AvalancheX.Data;
 using AvalancheX.Validation;
+using BRATEREX.Library.Core;
 using VELVITO.Library.BELSADEX.Contact;
+using VELVITO.Library.Contact;
 using VELVITO.Library.Data;
 using VELVITO.Library.Doc;
 
@@ -24,7 +26,17 @@ namespace VELVITO.Library.BELSADEX.Sale
     /// <summary>
     /// A contact in a role of an order: the customer, or the vehicle (object type 1200).
     /// </summary>
-    public sealed record DocContactRole(int IDContact, int IDContactObjectType, string ContactName);
+    public sealed record DocContactRole(int IDContact, int IDContactObjectType, string ContactName)
+    {
+        public string Name => ContactName;
+    }
+
+    /// <summary>
+    /// The vehicle of an order with its brand and the driver who brought it.
+    /// </summary>
+    public sealed record OrderOutVehicle(string SPZ, string BrandName, string DriverName, string DriverPhone);
+
+    public sealed record DocUserInfo(string Name);
 
     /// <summary>
     /// A work source chosen for a line of an order.
@@ -36,10 +48,22 @@ namespace VELVITO.Library.BELSADEX.Sale
     /// and vehicle, its lines and the vehicle's tyres kept in the wheel store. State 0 is open,
     /// 10 closed and -1 deleted; only an open order can be changed.
     /// </summary>
-    public sealed class OrderOut : BusinessBase<OrderOut>
+    public sealed class OrderOut : BusinessBase<OrderOut>, IObjectFlag
     {
         private static readonly string[] Columns = ["IDDocType", "DocNumber", "IDOwner", "IDBranch", "IDState", "IDUserCreate", "CreateTime", "IDOrderingType", "IDCurrency",
-            "IDTaxRule", "IDCustomer", "IDCustomerObjectType", "CustomerName", "IDVehicle", "VehicleSPZ", "KMStateUpdated"];
+            "IDTaxRule", "IDCustomer", "IDCustomerObjectType", "CustomerName", "IDVehicle", "VehicleSPZ", "KMStateUpdated", "Flag", "DocNote", "NoteInternal"];
+
+        /// <summary>
+        /// The joins of an order's (o) creator (u), vehicle (v) and its brand (b).
+        /// </summary>
+        internal const string InfoJoins = " LEFT JOIN User u ON u.IDUser = o.IDUserCreate LEFT JOIN Contact v ON v.IDContact = o.IDVehicle"
+            + " LEFT JOIN Dial b ON b.DialCode = 'VehicleBrandDialX' AND b.ID = v.IDVehicleBrand";
+
+        /// <summary>
+        /// The locations of the order's (o) vehicle's tyres kept in the wheel store.
+        /// </summary>
+        internal const string StoreLocationSummarySql = "(SELECT group_concat(DISTINCT l.Code) FROM StoreExternal s JOIN ContactLocation l ON l.ID = s.IDContactLocation"
+            + " WHERE s.IDContactVehicle = o.IDVehicle AND s.IDStoreExternalType = 10 AND s.IsDiscarded = 0)";
 
         /// <summary>
         /// The general article and the general service, lines whose name the user writes.
@@ -50,6 +74,8 @@ namespace VELVITO.Library.BELSADEX.Sale
         /// The item of the line that charges the disposal of the discarded tyres.
         /// </summary>
         private const string DiscardingItemCode = "LIKV";
+
+        private bool _isAnonymousCustomerAllowed;
 
         private OrderOut()
         {
@@ -95,6 +121,31 @@ namespace VELVITO.Library.BELSADEX.Sale
         public bool KMStateUpdated { get => Get(false); private set => Set(value); }
 
         /// <summary>
+        /// Gets or sets the order's flags; the low bits are its work flag (WorkFlagSupport).
+        /// </summary>
+        public int Flag { get => Get(0); set => Set(value); }
+
+        public string DocNote { get => Get(string.Empty); set => Set(value); }
+
+        public string NoteInternal { get => Get(string.Empty); set => Set(value); }
+
+        public string CreateUserName { get; private set; } = string.Empty;
+
+        public string VehicleBrandName { get; private set; } = string.Empty;
+
+        public string VehicleDriverName { get; private set; } = string.Empty;
+
+        public string VehicleDriverPhone { get; private set; } = string.Empty;
+
+        public string StoreFlowStoreLocationSummary { get; private set; } = string.Empty;
+
+        public DocUserInfo CreateUserInfo => new DocUserInfo(CreateUserName);
+
+        public DocContactRole Customer => DocContactRoleCustomer;
+
+        public OrderOutVehicle Vehicle => new OrderOutVehicle(VehicleSPZ, VehicleBrandName, VehicleDriverName, VehicleDriverPhone);
+
+        /// <summary>
         /// Gets the VAT date, the document's date of type 10010.
         /// </summary>
         public DateTime VATDate { get; private set; }
@@ -108,6 +159,8 @@ namespace VELVITO.Library.BELSADEX.Sale
         public OrderOutPartCollection<OrderOutFlow> FlowCollection { get; private set; }
 
         public OrderOutFlowStoreExternalCollection OrderOutFlowStoreExternalCollection { get; private set; }
+
+        public FlowWorkCollection FlowWorkCollection { get; private set; }
 
         public IEnumerable<FlowWorkSource> FlowWorkSourceCollection => FlowCollection.SelectMany(f => f.IDWorkSourceList.Select(i => new FlowWorkSource(f.ID, i)));
 
@@ -142,26 +195,46 @@ namespace VELVITO.Library.BELSADEX.Sale
             {
                 IDDocType = idDocType, IDBranch = idBranch, IDOwner = idOwner, IDOrderingType = idOrderingType, IDState = 0, DocNumber = $"SO{now.Year}{number:D5}",
                 IDUserCreate = ApplicationContext.User.Identity.IDUser, CreateTime = now, VATDate = now.Date,
-                IDCurrency = await Db.FirstAsync<int>("SELECT ID FROM Currency WHERE Code = 'CZK'")
+                IDCurrency = await Db.FirstAsync<int>("SELECT ID FROM Currency WHERE Code = 'CZK'"),
+                CreateUserName = await Db.FirstAsync<string>("SELECT Name FROM User WHERE IDUser = @IDUser", ApplicationContext.User.Identity)
             };
             await orderOut.LoadPartsAsync();
             return orderOut;
         }
 
+        /// <summary>
+        /// Makes a new order for the customer (of its own object type unless one is given) and the
+        /// vehicle, when one is given.
+        /// </summary>
+        public static async Task<OrderOut> NewAsync(int idDocType, int idBranch, int idOwner, int idOrderingType, int idContactCustomer, int idContactTypeCustomer, int idContactVehicle)
+        {
+            OrderOut orderOut = await NewAsync(idDocType, idBranch, idOwner, idOrderingType);
+            var args = new { idContactCustomer, idContactVehicle };
+            PartnerInfo customer = await Db.FirstAsync<PartnerInfo>("SELECT IDObjectType, Name FROM Contact WHERE IDContact = @idContactCustomer", args);
+            await orderOut.SetDocContactRoleCustomerAsync(idContactCustomer, idContactTypeCustomer != int.MinValue ? idContactTypeCustomer : customer.IDObjectType, customer.Name);
+            if (idContactVehicle != int.MinValue)
+            {
+                await orderOut.SetDocContactRoleVehicleAsync(idContactVehicle, 1200, await Db.FirstAsync<string>("SELECT SPZ FROM Contact WHERE IDContact = @idContactVehicle", args), false, false);
+            }
+            return orderOut;
+        }
+
         public static async Task<OrderOut> GetAsync(int idDoc)
         {
-            OrderOut orderOut = await Db.FirstAsync<OrderOut>("SELECT o.*, c.VATNum AS CustomerVATNum FROM OrderOut o LEFT JOIN Contact c ON c.IDContact = o.IDCustomer WHERE o.IDDoc = @idDoc", new { idDoc });
+            OrderOut orderOut = await Db.FirstAsync<OrderOut>("SELECT o.*, c.VATNum AS CustomerVATNum, u.Name AS CreateUserName, b.Name AS VehicleBrandName, " + StoreLocationSummarySql
+                + " AS StoreFlowStoreLocationSummary FROM OrderOut o LEFT JOIN Contact c ON c.IDContact = o.IDCustomer" + InfoJoins + " WHERE o.IDDoc = @idDoc", new { idDoc });
             await orderOut.LoadPartsAsync();
             orderOut.MarkOld();
             return orderOut;
         }
 
         /// <summary>
-        /// Gets the broken rules: an order needs a customer, and every line a positive amount.
+        /// Gets the broken rules: an order needs a customer (a new one the anonymous customer 4
+        /// only when allowed), and every line a positive amount.
         /// </summary>
         public override IEnumerable<IDataMessage> GetAllMessages()
         {
-            if (IDCustomer == int.MinValue)
+            if (IDCustomer == int.MinValue || (IsNew && IDCustomer == 4 && !_isAnonymousCustomerAllowed))
             {
                 yield return new DataMessage(RuleSeverity.Error, "The order has no customer.");
             }
@@ -169,6 +242,19 @@ namespace VELVITO.Library.BELSADEX.Sale
             {
                 yield return new DataMessage(RuleSeverity.Error, "Every line needs a positive amount.");
             }
+        }
+
+        /// <summary>
+        /// Lets the new order go to the anonymous customer (4), as for a vehicle known only by its plate.
+        /// </summary>
+        public void AllowAnonymousCustomer()
+        {
+            _isAnonymousCustomerAllowed = true;
+        }
+
+        public void SetKMUpdated(bool kmStateUpdated)
+        {
+            KMStateUpdated = kmStateUpdated;
         }
 
         /// <summary>
@@ -394,6 +480,7 @@ namespace VELVITO.Library.BELSADEX.Sale
             await DocDateUpdate.ExecuteAsync(IDDoc, 10010, VATDate);
             await DocDateUpdate.ExecuteAsync(IDDoc, 10020, VATDate);
             await FlowCollection.SaveAsync();
+            await FlowWorkCollection.SaveAsync();
             await OrderOutFlowStoreExternalCollection.SaveAsync();
         }
 
@@ -401,6 +488,7 @@ namespace VELVITO.Library.BELSADEX.Sale
         {
             await Db.ExecuteAsync("UPDATE OrderOut SET " + string.Join(", ", Columns.Select(i => i + " = @" + i)) + " WHERE IDDoc = @IDDoc", this);
             await FlowCollection.SaveAsync();
+            await FlowWorkCollection.SaveAsync();
             await OrderOutFlowStoreExternalCollection.SaveAsync();
         }
 
@@ -427,6 +515,7 @@ namespace VELVITO.Library.BELSADEX.Sale
             IsReadOnly = IDState != 0;
             await LoadDocDateCollectionAsync();
             FlowCollection = Attach(new OrderOutPartCollection<OrderOutFlow>(this, await OrderOutFlow.GetListAsync(IDDoc)));
+            FlowWorkCollection = Attach(new FlowWorkCollection(this, await FlowWork.GetListAsync(IDDoc, IsReadOnly)));
             await LoadOrderOutFlowStoreExternalCollectionAsync();
         }
 

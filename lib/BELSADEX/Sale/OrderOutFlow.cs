@@ -53,7 +53,10 @@ namespace VELVITO.Library.BELSADEX.Sale
     public class OrderOutPartCollection<T> : BusinessListBase<T>
         where T : BusinessBase<T>
     {
-        private readonly List<T> _deletedList = new List<T>();
+        /// <summary>
+        /// Gets the saved parts removed from the list.
+        /// </summary>
+        protected List<T> DeletedList { get; } = new List<T>();
 
         internal OrderOutPartCollection(OrderOut orderOut, IEnumerable<T> items)
         {
@@ -69,11 +72,11 @@ namespace VELVITO.Library.BELSADEX.Sale
 
         internal async Task SaveAsync()
         {
-            foreach (T item in _deletedList.Concat(this.ToList()))
+            foreach (T item in DeletedList.Concat(this.ToList()))
             {
                 await item.SaveAsync();
             }
-            _deletedList.Clear();
+            DeletedList.Clear();
         }
 
         protected override void InsertItem(int index, T item)
@@ -86,7 +89,7 @@ namespace VELVITO.Library.BELSADEX.Sale
         {
             if (!this[index].IsNew)
             {
-                _deletedList.Add(this[index]);
+                DeletedList.Add(this[index]);
             }
             base.RemoveItem(index);
         }
