@@ -15,13 +15,10 @@ namespace AvalancheX.Business
 {
     public class ChildChangedEventArgs : EventArgs
     {
-        public ChildChangedEventArgs(object childObject, PropertyChangedEventArgs propertyChangedArgs)
+        public ChildChangedEventArgs(PropertyChangedEventArgs propertyChangedArgs)
         {
-            ChildObject = childObject;
             PropertyChangedArgs = propertyChangedArgs;
         }
-
-        public object ChildObject { get; }
 
         public PropertyChangedEventArgs PropertyChangedArgs { get; }
     }
@@ -198,7 +195,7 @@ namespace AvalancheX.Business
 
         private void OnItemPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            ChildChanged?.Invoke(sender, new ChildChangedEventArgs(sender, e));
+            ChildChanged?.Invoke(sender, new ChildChangedEventArgs(e));
         }
     }
 }

@@ -531,7 +531,7 @@ namespace VELVITO.Library.BELSADEX.Sale
             where T : INotifyChildChanged, INotifyCollectionChanged
         {
             collection.ChildChanged += OnChildChanged;
-            collection.CollectionChanged += (sender, e) => OnChildChanged(sender, new ChildChangedEventArgs(sender, new PropertyChangedEventArgs("Count")));
+            collection.CollectionChanged += (sender, e) => OnChildChanged(sender, new ChildChangedEventArgs(new PropertyChangedEventArgs("Count")));
             return collection;
         }
     }
