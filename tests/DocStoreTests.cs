@@ -32,17 +32,15 @@ namespace BELSADEX.Tests
         }
 
         /// <summary>
-        /// Saves an order of vehicle 20 (owner Novak) that takes two winter alloy tyres in at location 3 (B-01).
+        /// Saves an order of vehicle 20 (owner Novak) that swaps its four summer alloy tyres into the
+        /// store (the emptiest location, 2: A-02) and the four stored winter tyres onto the vehicle.
         /// </summary>
         private static async Task StoreTyresAsync()
         {
             OrderOut orderOut = await OrderOut.NewAsync(10003, 2, 1, 10);
-            await orderOut.SetDocContactRoleVehicleAsync(20, 1200, "1AB2345", false, true);
-            for (int i = 0; i < 2; i++)
-            {
-                var tyre = await orderOut.OrderOutFlowStoreExternalCollection.AddNewAsync(10);
-                (tyre.IDSeason, tyre.ItemDiscTypeCode, tyre.PneuDimension, tyre.IDContactLocation) = (2, "AL", "205/55 R16 91H", 3);
-            }
+            await orderOut.SetDocContactRoleCustomerAsync(10, 1001, "Novak Transport s.r.o.");
+            await orderOut.SetDocContactRoleVehicleAsync(20, 1200, "1AB2345", false, false);
+            await orderOut.SwapOrderOutFlowStoreExternalCollectionAsync();
             await orderOut.SaveAsync();
         }
 
@@ -75,7 +73,7 @@ namespace BELSADEX.Tests
             await vm.SearchCommand.ExecuteAsync();
 
             VehicleWheelStore set = Assert.Single(vm.Model.VehicleWheelStoreCollection);
-            Assert.Equal((20, "1AB2345", 3, "AL", 2, "205/55 R16 91H", 2), (set.IDVehicle, set.SPZ, set.IDContactLocation, set.ItemDiscTypeCode, set.IDSeason, set.PneuDimension, set.Count));
+            Assert.Equal((20, "1AB2345", 2, "AL", 1, "205/55 R16 94V", 4), (set.IDVehicle, set.SPZ, set.IDContactLocation, set.ItemDiscTypeCode, set.IDSeason, set.PneuDimension, set.Count));
         }
 
         [Theory]
@@ -100,7 +98,7 @@ namespace BELSADEX.Tests
             await StoreTyresAsync();
             var vm = await host.OpenAsync<VehicleWheelStoreViewModel>(new ParameterMap { { "Model", await VehicleWheelStoreCollection.GetAsync(1, 2, "1AB") } });
             VehicleWheelStore set = vm.Model.Single();
-            Assert.Equal(("B-01", "Alloy", "Winter"), (vm.GetContactLocationCode(set.IDContactLocation), vm.GetDiscTypeName(set.ItemDiscTypeCode), vm.GetSeasonName(set.IDSeason)));
+            Assert.Equal(("A-02", "Alloy", "Summer"), (vm.GetContactLocationCode(set.IDContactLocation), vm.GetDiscTypeName(set.ItemDiscTypeCode), vm.GetSeasonName(set.IDSeason)));
 
             await vm.OpenPartnerVehicleEditCommand.ExecuteAsync(set);
 

@@ -216,7 +216,7 @@ namespace BELSADEX.Tests
 
             Assert.False(vm.DiscardOrderOutFlowStoreExternalCommand.CanExecute(string.Empty));
             await vm.DiscardOrderOutFlowStoreExternalCommand.ExecuteAsync("Damaged sidewall");
-            Assert.Equal((true, false, false, true), (tyres[0].IsDiscarded, vm.DeleteOrderOutFlowStoreExternalCommand.CanExecute(), vm.RestoreOrderOutFlowStoreExternalCommand.CanExecute(10), vm.RestoreOrderOutFlowStoreExternalCommand.CanExecute(20)));
+            Assert.Equal((true, true, false, true), (tyres[0].IsDiscarded, vm.DeleteOrderOutFlowStoreExternalCommand.CanExecute(), vm.RestoreOrderOutFlowStoreExternalCommand.CanExecute(10), vm.RestoreOrderOutFlowStoreExternalCommand.CanExecute(20)));
             vm.RestoreOrderOutFlowStoreExternalCommand.Execute(20);
             Assert.Equal((false, 20), (tyres[0].IsDiscarded, tyres[0].IDStoreExternalType));
 
@@ -329,9 +329,9 @@ namespace BELSADEX.Tests
         [InlineData(1, "", "Cancel", false, false, 1)]
         [InlineData(30, "", "No", false, false, 1)]
         [InlineData(30, "UPDATE OrderOut SET CreateTime = '2999-01-01 00:00:00'", "Yes", false, false, 2)]
-        [InlineData(0, "UPDATE OrderOutFlow SET Price = 0 WHERE ID = 50101", "No", false, false, 1)]
+        [InlineData(0, "UPDATE OrderOutFlow SET AmountBackorder = 0; UPDATE OrderOutFlow SET Price = 0 WHERE ID = 50101", "No", false, false, 1)]
         [InlineData(0, "UPDATE OrderOutFlow SET Price = 0 WHERE ID = 50101", "Yes,Yes", true, false, 2)]
-        [InlineData(0, "DELETE FROM FlowWorkSource", "No", false, false, 1)]
+        [InlineData(0, "UPDATE OrderOutFlow SET AmountBackorder = 0; DELETE FROM FlowWorkSource", "No", false, false, 1)]
         [InlineData(0, "", "No", false, false, 1)]
         [InlineData(0, "UPDATE OrderOutFlow SET AmountBackorder = 0", "", true, false, 0)]
         public async Task CloseAsksInTurnAndStopsAtTheFirstNo(int vatDaysBack, string setup, string answers, bool closed, bool vatMoved, int questions)

@@ -153,7 +153,7 @@ namespace BELSADEX.Tests
 
             Assert.Equal([added.IDWorkPlan], vm.Model.GetDeletedIDWorkPlanList());
             Assert.Equal(["-1/-1/"], await States(host, 1));
-            Assert.Equal([2], await host.QueryAsync<int>("SELECT COUNT(*) FROM WorkPlan"));
+            Assert.Equal(["2,1"], await host.QueryAsync<string>("SELECT (SELECT COUNT(*) FROM WorkPlan) || ',' || (SELECT COUNT(*) FROM OrderOut)"));
         }
 
         [Fact]

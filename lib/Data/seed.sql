@@ -172,14 +172,15 @@ INSERT INTO OrderOutFlow (ID, IDDoc, RowNumber, IDItem, ItemCode, ItemName, Amou
 (50101, 50000, 1, 30011, 'PREZ', 'Tyre change', 4, 0, 150, NULL, NULL, 1),
 (50102, 50000, 2, 50011, 'MI2055516V', 'Michelin Primacy 4 205/55 R16 91V', 4, 4, 2500, 2, 'Shipped', 0);
 INSERT INTO FlowWorkSource (IDFlow, IDWorkSource) VALUES (50101, 1);
-INSERT INTO StoreExternal (ID, IDContactVehicle, IDStoreExternalType, IDSeason, PneuDimension, PneuBrandModel, ItemDiscTypeCode, TreadDepth, IDContactLocation) VALUES
-(50201, 20, 10, 2, '205/55 R16 91H', 'Continental WinterContact TS 870', 'AL', 6.5, 1), (50202, 20, 10, 2, '205/55 R16 91H', 'Continental WinterContact TS 870', 'AL', 6.5, 1),
-(50203, 20, 10, 2, '205/55 R16 91H', 'Continental WinterContact TS 870', 'AL', 3, 1), (50204, 20, 10, 2, '205/55 R16 91H', 'Continental WinterContact TS 870', 'AL', 3, 1),
-(50205, 20, 20, 1, '205/55 R16 94V', 'Continental PremiumContact 6', 'AL', 5, NULL), (50206, 20, 20, 1, '205/55 R16 94V', 'Continental PremiumContact 6', 'AL', 5, NULL),
-(50207, 20, 20, 1, '205/55 R16 94V', 'Continental PremiumContact 6', 'AL', 5, NULL), (50208, 20, 20, 1, '205/55 R16 94V', 'Continental PremiumContact 6', 'AL', 5, NULL);
+INSERT INTO StoreExternal (ID, IDContactVehicle, IDStoreExternalType, IDSeason, PneuDimension, PneuBrandModel, ItemDiscTypeCode, TreadDepth, IDContactLocation, IDDoc) VALUES
+(50201, 20, 10, 2, '205/55 R16 91H', 'Continental WinterContact TS 870', 'AL', 6.5, 1, 50000), (50202, 20, 10, 2, '205/55 R16 91H', 'Continental WinterContact TS 870', 'AL', 6.5, 1, 50000),
+(50203, 20, 10, 2, '205/55 R16 91H', 'Continental WinterContact TS 870', 'AL', 3, 1, 50000), (50204, 20, 10, 2, '205/55 R16 91H', 'Continental WinterContact TS 870', 'AL', 3, 1, 50000),
+(50205, 20, 20, 1, '205/55 R16 94V', 'Continental PremiumContact 6', 'AL', 5, NULL, 50000), (50206, 20, 20, 1, '205/55 R16 94V', 'Continental PremiumContact 6', 'AL', 5, NULL, 50000),
+(50207, 20, 20, 1, '205/55 R16 94V', 'Continental PremiumContact 6', 'AL', 5, NULL, 50000), (50208, 20, 20, 1, '205/55 R16 94V', 'Continental PremiumContact 6', 'AL', 5, NULL, 50000);
 
 -- Area E: order 50000 waits (work flag 1) for its tyre change on bay 1, planned on 20 Nov 2026
 -- 10-11; a simple plan (no order) books mechanic 3 for training 13-15 the same day.
+UPDATE OrderOut SET IDContactWebShopSetting = 1 WHERE IDDoc = 50000;
 UPDATE OrderOut SET Flag = 1, DocNote = 'Customer waits', VehicleDriverName = 'Petr Novak', VehicleDriverPhone = '+420 601 111 222' WHERE IDDoc = 50000;
 INSERT INTO WorkRequirement (IDWorkRequirement, IDDoc, RowNumber, IDState, Note) VALUES (1, NULL, NULL, 0, NULL), (50301, 50000, 1, 0, NULL);
 INSERT INTO WorkPlan (IDWorkPlan, IDWorkRequirement, IDWorkType, IDWorkSource, WorkCode, WorkName, Description, DateTimeFrom, DateTimeTill, IDState) VALUES

@@ -11,7 +11,6 @@ using AvalancheX.Components;
 using AvalancheX.Data;
 using AvalancheX.Validation;
 using BRATEREX.Library.Core;
-using VELVITO.Library.BELSADEX.Contact;
 using VELVITO.Library.Contact;
 using VELVITO.Library.Data;
 using VELVITO.Library.Doc;
@@ -294,11 +293,6 @@ namespace VELVITO.Library.BELSADEX.Sale
             IDVehicle = idContact;
             VehicleSPZ = spz ?? string.Empty;
             KMStateUpdated = kmStateUpdated;
-            if (setOwnerAsCustomer)
-            {
-                PartnerVehicleLink owner = (await PartnerVehicleEdit.GetAsync(idContact)).PartnerVehicleLink;
-                await SetDocContactRoleCustomerAsync(owner.IDContactOwner, owner.IDContactTypeOwner, owner.OwnerName);
-            }
             if (isOtherVehicle)
             {
                 await LoadOrderOutFlowStoreExternalCollectionAsync();
@@ -406,15 +400,16 @@ namespace VELVITO.Library.BELSADEX.Sale
 
         public bool CanResetOrderOutFlowStoreExternalCollection()
         {
-            return !IsReadOnly && OrderOutFlowStoreExternalCollection.Count > 0;
+            return !IsReadOnly && OrderOutFlowStoreExternalCollection.Any(i => i.CanDeleteOrderOutFlowStoreExternal());
         }
 
         /// <summary>
-        /// Takes all the vehicle's tyres out of the wheel store (the customer takes them away).
+        /// Takes all the vehicle's tyres that this order may delete out of the wheel store (the
+        /// customer takes them away).
         /// </summary>
         public void ResetOrderOutFlowStoreExternalCollection()
         {
-            foreach (OrderOutFlowStoreExternal item in OrderOutFlowStoreExternalCollection.ToList())
+            foreach (OrderOutFlowStoreExternal item in OrderOutFlowStoreExternalCollection.Where(i => i.CanDeleteOrderOutFlowStoreExternal()).ToList())
             {
                 item.DeleteOrderOutFlowStoreExternal();
             }
@@ -476,6 +471,14 @@ namespace VELVITO.Library.BELSADEX.Sale
 
         protected override async Task InsertAsync()
         {
+            // A new work that overlaps another plan of its work source keeps the whole order unsaved.
+            foreach (FlowWork flowWork in FlowWorkCollection)
+            {
+                if (await flowWork.CheckConflictAsync())
+                {
+                    return;
+                }
+            }
             IDDoc = await Db.InsertAsync("INSERT INTO OrderOut (" + string.Join(", ", Columns) + ") VALUES (" + string.Join(", ", Columns.Select(i => "@" + i)) + ")", this);
             await DocDateUpdate.ExecuteAsync(IDDoc, 10010, VATDate);
             await DocDateUpdate.ExecuteAsync(IDDoc, 10020, VATDate);

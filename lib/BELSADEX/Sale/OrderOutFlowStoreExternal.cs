@@ -201,6 +201,8 @@ namespace VELVITO.Library.BELSADEX.Sale
         public async Task SwapAsync()
         {
             IDStoreExternalType = IDStoreExternalType == 10 ? 20 : 10;
+            // A tyre going into the store is taken in by this order (a new one notes itself on saving).
+            IDDoc = IDStoreExternalType == 10 ? OrderOut.IDDoc : IDDoc;
             IDContactLocation = await GetIDContactLocationAsync();
         }
 
@@ -213,6 +215,7 @@ namespace VELVITO.Library.BELSADEX.Sale
 
         protected override Task UpdateAsync()
         {
+            IDDoc = IDDoc == int.MinValue ? OrderOut.IDDoc : IDDoc;
             SetIDDocDiscard();
             return Db.ExecuteAsync("UPDATE StoreExternal SET " + string.Join(", ", Columns.Select(i => i + " = @" + i)) + " WHERE ID = @ID", this);
         }

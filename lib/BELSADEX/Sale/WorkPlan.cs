@@ -336,10 +336,18 @@ namespace VELVITO.Library.BELSADEX.Sale
             ((OrderOut)Parent).FlowWorkCollection.Remove(this);
         }
 
+        /// <summary>
+        /// Notes whether the work overlaps another plan of its work source.
+        /// </summary>
+        internal async Task<bool> CheckConflictAsync()
+        {
+            return HasConflict = await WorkPlan.HasConflictAsync(this);
+        }
+
         protected override async Task InsertAsync()
         {
             IDDoc = ((OrderOut)Parent).IDDoc;
-            if (!(HasConflict = await WorkPlan.HasConflictAsync(this)))
+            if (!await CheckConflictAsync())
             {
                 ID = await Db.InsertAsync("INSERT INTO WorkRequirement (IDDoc, RowNumber, IDState) VALUES (@IDDoc, @RowNumber, @IDState)", this);
                 IDWorkPlan = await WorkPlan.WriteAsync(this, int.MinValue);
@@ -348,7 +356,12 @@ namespace VELVITO.Library.BELSADEX.Sale
 
         protected override async Task UpdateAsync()
         {
-            if (!(HasConflict = await WorkPlan.HasConflictAsync(this)))
+            if (ID == int.MinValue)
+            {
+                // Not written yet, as its first save met a conflict.
+                await InsertAsync();
+            }
+            else if (!await CheckConflictAsync())
             {
                 await WorkPlan.WriteAsync(this, IDWorkPlan);
             }
