@@ -122,7 +122,7 @@ namespace BELSADEX.Tests
             var vm = await host.OpenAsync<PartnerCompanyEditViewModel>(Map(("NumID", "99999999"), ("IDCountry", 203), ("IDPartnerType", 3010)));
 
             await vm.SelectOrInitializeCommand.ExecuteAsync();
-            Assert.Equal((30, "Old Garage", true), (vm.IDContact, vm.Model.Name, vm.Model.IsReadOnly));
+            Assert.Equal((30, "Old Garage", true, true), (vm.IDContact, vm.Model.Name, vm.Model.IsReadOnly, vm.CanSaveModel()));
 
             await vm.SaveModelAsync();
 

@@ -42,6 +42,7 @@ namespace BELSADEX.Tests
             View(host, "OrderOutFlowItemDescrAlt", p => ((OrderOutFlow)p["OrderOutFlow"]).ItemNameAlt = "Puncture repair");
             View(host, "OrderOutFlowWorkSource", p => (true, "urgent", new[] { 2, 3 }));
             View(host, "OrderOutFlowStoreExternalEdit", p => 1);
+            var other = await OpenAsync(host, int.MinValue);
             var vm = await OpenAsync(host, int.MinValue);
             Assert.Equal((true, 10003, 2, 1, 1, 0, Today), (vm.Model.IsNew, vm.Model.IDDocType, vm.Model.IDBranch, vm.Model.IDOwner, vm.Model.IDUserCreate, vm.Model.IDState, vm.Model.VATDate));
             Assert.Equal($"SO{Today.Year}{(Today.Year == 2026 ? 2 : 1):D5}", vm.Model.DocNumber);
@@ -58,6 +59,11 @@ namespace BELSADEX.Tests
             Assert.Equal(("OSTSL", "Puncture repair", 1m, "urgent"), (flow.ItemCode, flow.ItemNameAlt, flow.Amount, flow.WorkSourceNote));
             Assert.Equal([2, 3], reloaded.FlowWorkSourceCollection.Select(i => i.IDWorkSource));
             Assert.Equal(9, reloaded.OrderOutFlowStoreExternalCollection.Count);
+
+            // An order started earlier but saved later takes the next number.
+            await other.SetOrderOutDocContactRoleVehicleCommand.ExecuteAsync(new DocContactRoleVehicleData { IDContact = 20, SPZ = "1AB2345", IDContactOwner = 10, IDContactTypeOwner = 1001, OwnerName = "Novak" });
+            await other.SaveModelAsync();
+            Assert.Equal($"SO{Today.Year}{(Today.Year == 2026 ? 3 : 2):D5}", other.Model.DocNumber);
         }
 
         [Fact]
@@ -218,15 +224,21 @@ namespace BELSADEX.Tests
             await vm.DiscardOrderOutFlowStoreExternalCommand.ExecuteAsync("Damaged sidewall");
             Assert.Equal((true, true, false, true), (tyres[0].IsDiscarded, vm.DeleteOrderOutFlowStoreExternalCommand.CanExecute(), vm.RestoreOrderOutFlowStoreExternalCommand.CanExecute(10), vm.RestoreOrderOutFlowStoreExternalCommand.CanExecute(20)));
             vm.RestoreOrderOutFlowStoreExternalCommand.Execute(20);
-            Assert.Equal((false, 20), (tyres[0].IsDiscarded, tyres[0].IDStoreExternalType));
+            Assert.Equal((false, 20, int.MinValue), (tyres[0].IsDiscarded, tyres[0].IDStoreExternalType, tyres[0].IDContactLocation));
+            vm.CurrentOrderOutFlowStoreExternal = tyres[7];
+            await vm.DiscardOrderOutFlowStoreExternalCommand.ExecuteAsync("Worn");
+            vm.RestoreOrderOutFlowStoreExternalCommand.Execute(10);
+            await vm.SaveModelAsync();
+            Assert.Equal(["2"], await host.QueryAsync<string>("SELECT IDContactLocation FROM StoreExternal WHERE ID = 50208"));
+            tyres = vm.Model.OrderOutFlowStoreExternalCollection;
 
             vm.CurrentOrderOutFlowStoreExternal = tyres[8];
             vm.DeleteOrderOutFlowStoreExternalCommand.Execute();
             vm.CurrentOrderOutFlowStoreExternal = tyres[4];
             await vm.SwapOrderOutFlowStoreExternalCommand.ExecuteAsync();
-            Assert.Equal((8, 10, 2), (tyres.Count, tyres[4].IDStoreExternalType, tyres[4].IDContactLocation));
+            Assert.Equal((8, 10, 3), (tyres.Count, tyres[4].IDStoreExternalType, tyres[4].IDContactLocation));
             await vm.SwapOrderOutFlowStoreExternalCollectionCommand.ExecuteAsync();
-            Assert.Equal("10,20,20,20,20,10,10,10", string.Join(",", tyres.Select(i => i.IDStoreExternalType)));
+            Assert.Equal("10,20,20,20,20,10,10,20", string.Join(",", tyres.Select(i => i.IDStoreExternalType)));
 
             Answer(host, MessageResult.Yes);
             await vm.ResetOrderOutFlowStoreExternalCollectionCommand.ExecuteAsync();
@@ -359,6 +371,7 @@ namespace BELSADEX.Tests
             await vm.DeleteDocCommand.ExecuteAsync();
 
             Assert.Equal((-1, true, false, "Deleted"), (vm.Model.IDState, vm.Model.IsReadOnly, vm.DeleteDocCommand.CanExecute(), vm.GetStateName(vm.Model.IDState)));
+            Assert.Equal([0], await host.QueryAsync<int>("SELECT COUNT(*) FROM StoreExternal WHERE IDContactVehicle = 20"));
         }
 
         [Fact]

@@ -48,6 +48,7 @@ namespace BELSADEX.Tests
         public async Task E1PlanListsSimpleAndOrderWorksOfTheRange()
         {
             using TestHost host = new TestHost();
+            await host.ExecuteAsync("UPDATE WorkRequirement SET Note = 'Bring tools' WHERE IDWorkRequirement = 1");
             var vm = await host.OpenAsync<WorkPlanViewModel>();
             await vm.LoadModelRangeAsync(Day, Day);
             await vm.LoadModelRangeAsync(Day.AddDays(-1), Day);
@@ -56,7 +57,7 @@ namespace BELSADEX.Tests
             Assert.Equal(2, vm.Model.Count(i => i.DateTimeFrom.Date == Day));
             Assert.Equal(("SO202600001", 0, "Customer waits", 1, "Novak Transport s.r.o.", "1AB2345", "Skoda", "Petr Novak", "demo", "A-01"),
                 (order.DocNumber, order.IDStateDoc, order.DocNote, order.WorkFlag, order.CustomerName, order.SPZ, order.VehicleBrandName, order.VehicleDriverName, order.DocUserCreateName, order.StoreLocationSummary));
-            Assert.Equal((false, 50000, 50301, true, 1, "Training"), (order.IsSimpleWorkPlan, order.IDDoc, order.IDFlow, simple.IsSimpleWorkPlan, simple.IDDoc, simple.WorkName));
+            Assert.Equal((false, 50000, 50301, true, 1, "Training", ""), (order.IsSimpleWorkPlan, order.IDDoc, order.IDFlow, simple.IsSimpleWorkPlan, simple.IDDoc, simple.WorkName, simple.DocNote));
         }
 
         [Fact]
@@ -245,6 +246,11 @@ namespace BELSADEX.Tests
 
             Assert.Equal(Enumerable.Repeat(PlanResources.WorkPlan_HasConflictWarning, 3), host.Messages);
             Assert.Equal([2], await host.QueryAsync<int>("SELECT COUNT(*) FROM WorkPlan"));
+
+            // A deleted order's work no longer takes its work source.
+            await host.ExecuteAsync("UPDATE OrderOut SET IDState = -1 WHERE IDDoc = 50000");
+            await vm.SaveWorkPlanAsync(NewRow(vm, 1, 10, 12));
+            Assert.Equal([3], await host.QueryAsync<int>("SELECT COUNT(*) FROM WorkPlan"));
         }
 
         [Fact]

@@ -46,7 +46,7 @@ namespace Host
             ParameterMap parameters = new ParameterMap();
             foreach (string[] pair in args.Skip(1).TakeWhile(i => i != "--run").Select(i => i.Split('=', 2)))
             {
-                parameters.Add(pair[0], Parse(pair[1]));
+                parameters.Add(pair[0], Parse(pair[0], pair[1]));
             }
             object viewModel = await host.OpenAsync(args[0], parameters);
             string command = args.SkipWhile(i => i != "--run").Skip(1).FirstOrDefault();
@@ -122,18 +122,21 @@ namespace Host
             return Console.ReadLine()?.Trim().ToLowerInvariant();
         }
 
-        private static object Parse(string text)
+        /// <summary>
+        /// Parses a parameter by its key: an ID is an int, a comma list or a key beginning with
+        /// "Allowed" or ending in "List" an int[], true or false a bool, anything else a string.
+        /// </summary>
+        private static object Parse(string key, string text)
         {
-            if (int.TryParse(text, out int number))
+            if (key.StartsWith("ID"))
             {
-                return number;
+                return int.Parse(text);
             }
-            if (bool.TryParse(text, out bool flag))
+            if (text.Contains(',') || key.StartsWith("Allowed") || key.EndsWith("List"))
             {
-                return flag;
+                return text.Split(',').Select(int.Parse).ToArray();
             }
-            string[] parts = text.Split(',');
-            return parts.Length > 1 && parts.All(i => int.TryParse(i, out _)) ? parts.Select(int.Parse).ToArray() : text;
+            return bool.TryParse(text, out bool flag) ? flag : text;
         }
     }
 }

@@ -22,6 +22,12 @@ namespace VELVITO.Library.BELSADEX.Contact
 
         public bool IsPartnerSelected { get => Get(false); private set => Set(value); }
 
+        /// <summary>
+        /// Gets a value indicating whether the company may be saved, also as a selected partner,
+        /// which is read-only.
+        /// </summary>
+        public override bool IsSavable => IsDirty && IsValid;
+
         public static async Task<PartnerCompanyEdit> NewAsync(string numID, int idCountry, int idPartnerType)
         {
             PartnerCompanyEdit company = new PartnerCompanyEdit { NumID = numID, IDCountry = idCountry };

@@ -188,11 +188,9 @@ namespace VELVITO.Library.BELSADEX.Sale
         public static async Task<OrderOut> NewAsync(int idDocType, int idBranch, int idOwner, int idOrderingType)
         {
             DateTime now = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, "Europe/Prague");
-            var args = new { idDocType, idBranch, Year = now.Year.ToString() };
-            int number = await Db.FirstAsync<int>("SELECT COUNT(*) + 1 FROM OrderOut WHERE IDDocType = @idDocType AND IDBranch = @idBranch AND strftime('%Y', CreateTime) = @Year", args);
             OrderOut orderOut = new OrderOut
             {
-                IDDocType = idDocType, IDBranch = idBranch, IDOwner = idOwner, IDOrderingType = idOrderingType, IDState = 0, DocNumber = $"SO{now.Year}{number:D5}",
+                IDDocType = idDocType, IDBranch = idBranch, IDOwner = idOwner, IDOrderingType = idOrderingType, IDState = 0, DocNumber = await GetDocNumberAsync(idDocType, idBranch, now),
                 IDUserCreate = ApplicationContext.User.Identity.IDUser, CreateTime = now, VATDate = now.Date,
                 IDCurrency = await Db.FirstAsync<int>("SELECT ID FROM Currency WHERE Code = 'CZK'"),
                 CreateUserName = await Db.FirstAsync<string>("SELECT Name FROM User WHERE IDUser = @IDUser", ApplicationContext.User.Identity)
@@ -479,6 +477,7 @@ namespace VELVITO.Library.BELSADEX.Sale
                     return;
                 }
             }
+            DocNumber = await GetDocNumberAsync(IDDocType, IDBranch, CreateTime);
             IDDoc = await Db.InsertAsync("INSERT INTO OrderOut (" + string.Join(", ", Columns) + ") VALUES (" + string.Join(", ", Columns.Select(i => "@" + i)) + ")", this);
             await DocDateUpdate.ExecuteAsync(IDDoc, 10010, VATDate);
             await DocDateUpdate.ExecuteAsync(IDDoc, 10020, VATDate);
@@ -495,9 +494,22 @@ namespace VELVITO.Library.BELSADEX.Sale
             await OrderOutFlowStoreExternalCollection.SaveAsync();
         }
 
+        /// <summary>
+        /// Sets the order's state to -1; the tyres that it took in leave the store.
+        /// </summary>
         protected override Task DeleteAsync()
         {
-            return Db.ExecuteAsync("UPDATE OrderOut SET IDState = -1 WHERE IDDoc = @IDDoc", this);
+            return Db.ExecuteAsync("UPDATE OrderOut SET IDState = -1 WHERE IDDoc = @IDDoc; DELETE FROM StoreExternal WHERE IDDoc = @IDDoc", this);
+        }
+
+        /// <summary>
+        /// Gets the next number of the branch's orders of the type in the year of createTime.
+        /// </summary>
+        private static async Task<string> GetDocNumberAsync(int idDocType, int idBranch, DateTime createTime)
+        {
+            var args = new { idDocType, idBranch, Year = createTime.Year.ToString() };
+            int number = await Db.FirstAsync<int>("SELECT COUNT(*) + 1 FROM OrderOut WHERE IDDocType = @idDocType AND IDBranch = @idBranch AND strftime('%Y', CreateTime) = @Year", args);
+            return $"SO{createTime.Year}{number:D5}";
         }
 
         private static Task<int> GetIDItemAsync(string itemCode)

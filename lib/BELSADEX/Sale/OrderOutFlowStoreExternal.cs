@@ -183,10 +183,16 @@ namespace VELVITO.Library.BELSADEX.Sale
             DiscardingNote = string.Empty;
         }
 
+        /// <summary>
+        /// Restores the tyre as the type: one going into the store is taken in by this order and
+        /// gets the emptiest location on saving, one leaving the store keeps none.
+        /// </summary>
         public void Restore(int idStoreExternalType)
         {
             Restore();
             IDStoreExternalType = idStoreExternalType;
+            IDDoc = IDStoreExternalType == 10 ? OrderOut.IDDoc : IDDoc;
+            IDContactLocation = int.MinValue;
         }
 
         public bool CanSwap()
@@ -209,15 +215,15 @@ namespace VELVITO.Library.BELSADEX.Sale
         protected override async Task InsertAsync()
         {
             IDDoc = OrderOut.IDDoc;
-            SetIDDocDiscard();
+            await SetIDDocDiscardAsync();
             ID = await Db.InsertAsync("INSERT INTO StoreExternal (" + string.Join(", ", Columns) + ") VALUES (" + string.Join(", ", Columns.Select(i => "@" + i)) + ")", this);
         }
 
-        protected override Task UpdateAsync()
+        protected override async Task UpdateAsync()
         {
             IDDoc = IDDoc == int.MinValue ? OrderOut.IDDoc : IDDoc;
-            SetIDDocDiscard();
-            return Db.ExecuteAsync("UPDATE StoreExternal SET " + string.Join(", ", Columns.Select(i => i + " = @" + i)) + " WHERE ID = @ID", this);
+            await SetIDDocDiscardAsync();
+            await Db.ExecuteAsync("UPDATE StoreExternal SET " + string.Join(", ", Columns.Select(i => i + " = @" + i)) + " WHERE ID = @ID", this);
         }
 
         protected override Task DeleteAsync()
@@ -226,11 +232,13 @@ namespace VELVITO.Library.BELSADEX.Sale
         }
 
         /// <summary>
-        /// Notes the order that discards the tyre: the saving one, unless an earlier one did.
+        /// Notes the order that discards the tyre: the saving one, unless an earlier one did; a
+        /// restored tyre going into the store gets its location.
         /// </summary>
-        private void SetIDDocDiscard()
+        private async Task SetIDDocDiscardAsync()
         {
             IDDocDiscard = !IsDiscarded ? int.MinValue : IDDocDiscard != int.MinValue ? IDDocDiscard : OrderOut.IDDoc;
+            IDContactLocation = IDContactLocation == int.MinValue ? await GetIDContactLocationAsync() : IDContactLocation;
         }
 
         /// <summary>

@@ -155,13 +155,14 @@ namespace VELVITO.Library.BELSADEX.Sale
 
         /// <summary>
         /// Gets a value indicating whether the args' work source (IDWorkSource) is planned elsewhere
-        /// (not IDWorkPlan) at a time overlapping DateTimeFrom-DateTimeTill; a deleted plan (IDState
-        /// -1) has none.
+        /// (not IDWorkPlan) at a time overlapping DateTimeFrom-DateTimeTill, among the plans that the
+        /// plan list shows; a deleted plan (IDState -1) has none.
         /// </summary>
         internal static Task<bool> HasConflictAsync(object args)
         {
-            return Db.FirstAsync<bool>("SELECT COALESCE(@IDState, 0) <> -1 AND EXISTS (SELECT 1 FROM WorkPlan WHERE IDWorkSource = @IDWorkSource AND IDState <> -1"
-                + " AND IDWorkPlan IS NOT @IDWorkPlan AND DateTimeFrom < @DateTimeTill AND DateTimeTill > @DateTimeFrom)", args);
+            return Db.FirstAsync<bool>("SELECT COALESCE(@IDState, 0) <> -1 AND EXISTS (SELECT 1 FROM WorkPlan p JOIN WorkRequirement r ON r.IDWorkRequirement = p.IDWorkRequirement"
+                + " LEFT JOIN OrderOut o ON o.IDDoc = r.IDDoc WHERE p.IDWorkSource = @IDWorkSource AND p.IDState <> -1 AND r.IDState <> -1 AND COALESCE(o.IDState, 0) <> -1"
+                + " AND p.IDWorkPlan IS NOT @IDWorkPlan AND p.DateTimeFrom < @DateTimeTill AND p.DateTimeTill > @DateTimeFrom)", args);
         }
 
         /// <summary>
@@ -219,7 +220,7 @@ namespace VELVITO.Library.BELSADEX.Sale
             WorkPlan[] items = (await Db.QueryAsync<WorkPlan>(
                 "SELECT p.IDWorkPlan, p.IDWorkRequirement, p.IDWorkType, p.IDWorkSource, p.WorkCode, p.WorkName, p.Description, p.DateTimeFrom, p.DateTimeTill,"
                 + " COALESCE(r.IDDoc, r.IDWorkRequirement) AS IDDoc, CASE WHEN r.IDDoc IS NOT NULL THEN r.IDWorkRequirement END AS IDFlow, r.IDState AS IDStateFlow, r.RowNumber,"
-                + " COALESCE(o.DocNote, r.Note) AS DocNote, o.IDState AS IDStateDoc, COALESCE(o.IDState, 0) <> 0 AS IsReadOnly, o.DocNumber, o.NoteInternal AS DocNoteInternal, o.Flag AS DocFlag,"
+                + " o.DocNote, o.IDState AS IDStateDoc, COALESCE(o.IDState, 0) <> 0 AS IsReadOnly, o.DocNumber, o.NoteInternal AS DocNoteInternal, o.Flag AS DocFlag,"
                 + " o.IDCustomer AS IDContactCustomer, o.CustomerName, o.IDVehicle AS IDContactVehicle, o.VehicleSPZ AS SPZ, o.KMStateUpdated AS DocKMStateUpdated, o.IDUserCreate AS IDUserCreateDoc,"
                 + " u.Name AS DocUserCreateName, o.CreateTime AS DocCreateTime, b.Name AS VehicleBrandName, o.VehicleDriverName, o.VehicleDriverPhone, "
                 + OrderOut.StoreLocationSummarySql + " AS StoreLocationSummary FROM WorkPlan p JOIN WorkRequirement r ON r.IDWorkRequirement = p.IDWorkRequirement"
