@@ -214,15 +214,13 @@ namespace VELVITO.Library.BELSADEX.Sale
 
         protected override async Task InsertAsync()
         {
-            IDDoc = OrderOut.IDDoc;
-            await SetIDDocDiscardAsync();
+            await SetSavedValuesAsync();
             ID = await Db.InsertAsync("INSERT INTO StoreExternal (" + string.Join(", ", Columns) + ") VALUES (" + string.Join(", ", Columns.Select(i => "@" + i)) + ")", this);
         }
 
         protected override async Task UpdateAsync()
         {
-            IDDoc = IDDoc == int.MinValue ? OrderOut.IDDoc : IDDoc;
-            await SetIDDocDiscardAsync();
+            await SetSavedValuesAsync();
             await Db.ExecuteAsync("UPDATE StoreExternal SET " + string.Join(", ", Columns.Select(i => i + " = @" + i)) + " WHERE ID = @ID", this);
         }
 
@@ -232,11 +230,12 @@ namespace VELVITO.Library.BELSADEX.Sale
         }
 
         /// <summary>
-        /// Notes the order that discards the tyre: the saving one, unless an earlier one did; a
-        /// restored tyre going into the store gets its location.
+        /// Notes the orders that took the tyre in and that discard it: the saving one, unless an
+        /// earlier one did; a stored tyre without a location (a restored one) gets the emptiest.
         /// </summary>
-        private async Task SetIDDocDiscardAsync()
+        private async Task SetSavedValuesAsync()
         {
+            IDDoc = IDDoc == int.MinValue ? OrderOut.IDDoc : IDDoc;
             IDDocDiscard = !IsDiscarded ? int.MinValue : IDDocDiscard != int.MinValue ? IDDocDiscard : OrderOut.IDDoc;
             IDContactLocation = IDContactLocation == int.MinValue ? await GetIDContactLocationAsync() : IDContactLocation;
         }
