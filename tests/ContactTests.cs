@@ -176,6 +176,8 @@ namespace BELSADEX.Tests
             Assert.Equal(showAll ? 8 : 5, vm.CountryDial.Count());
             vm.ShowAllCountries = !showAll;
             Assert.Equal(showAll ? 5 : 8, vm.CountryDial.Count());
+            await vm.InitializeAsync(Map(("Model", new ContactCompany { IDCountry = 756 })));
+            Assert.True(vm.ShowAllCountries);
             Assert.Equal("Joint-stock company", vm.LegalFormDial.GetEntry("ID", 121).Name);
             Assert.False(vm.VATNumVerifyCommand.CanExecute(ContactVATNumCountry.VerifyMode.Vies));
         }
@@ -213,6 +215,9 @@ namespace BELSADEX.Tests
             await vm.EnsureVehicleModelDialLoaded(1);
             Assert.Equal(["Octavia III", "Octavia IV"], vm.VehicleModelDialEntries.Select(i => i.Name));
             Assert.Equal("Skoda", vm.VehicleBrandDial.GetEntry("ID", 1).Name);
+
+            await vm.InitializeAsync(Map(("Model", new ContactVehicle { IDRegistrationCountry = 756 })));
+            Assert.True(vm.ShowAllRegistrationCountries);
         }
 
         [Theory]

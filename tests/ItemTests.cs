@@ -133,6 +133,10 @@ namespace BELSADEX.Tests
             var vm = await OpenPickerAsync(host, ("IDParent", idParent));
 
             Assert.Equal((tiles, list), (vm.TileFlowItemServiceInfoCollection.Count, vm.LevelFlowItemServiceInfoCollection.Count));
+            Assert.Equal((idParent, false, idParent != int.MinValue), (vm.ParentFlowItemServiceInfo?.ID ?? int.MinValue, vm.HasDifferentLevelParents, vm.MoveToParentLevelCommand.CanExecute()));
+            vm.FilterText = "x";
+            vm.FilterText = string.Empty;
+            Assert.Equal((tiles, list), (vm.TileFlowItemServiceInfoCollection.Count, vm.LevelFlowItemServiceInfoCollection.Count));
         }
 
         [Theory]

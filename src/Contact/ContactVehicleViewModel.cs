@@ -213,7 +213,7 @@ namespace VELVITO.ViewModels.BELSADEX.Contact
 
             // A registration country outside the EU-only list switches to all countries so the
             // current value still appears.
-            ShowAllRegistrationCountries = idCountry != int.MinValue && !CountryDial.Any(i => i.ID == idCountry);
+            ShowAllRegistrationCountries = idCountry != int.MinValue && !((CountryDial)DialContainer.GetDial("CountryX")).Any(i => i.ID == idCountry && i.EU);
         }
     }
 }

@@ -119,7 +119,7 @@ namespace VELVITO.ViewModels.BELSADEX.Core
             // All countries are shown only when the saved country is missing from the EU-only
             // list; otherwise the selected value would not appear in it. With no country the list
             // stays EU-only.
-            ShowAllCountries = idCountry != int.MinValue && !CountryDial.Any(i => i.ID == idCountry);
+            ShowAllCountries = idCountry != int.MinValue && !((CountryDial)DialContainer.GetDial("CountryX")).Any(i => i.ID == idCountry && i.EU);
         }
 
         private bool CanVATNumVerify(ContactVATNumCountry.VerifyMode mode)

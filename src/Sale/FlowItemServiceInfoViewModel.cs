@@ -123,6 +123,8 @@ namespace VELVITO.ViewModels.BELSADEX.Sale
                 {
                     targetFlowItemServiceInfoCollection.Add(item);
                 }
+
+                ParentFlowItemServiceInfo = newValue.FirstOrDefault(i => i.ID == idParent);
             }
 
             // Recomputed after any reload because both depend on the level collection just

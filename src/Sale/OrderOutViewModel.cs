@@ -690,8 +690,9 @@ namespace VELVITO.ViewModels.BELSADEX.Sale
 
 		/// <summary>
 		/// Adds the line on the server side, then selects the newest main line with this item code,
-		/// the one with the highest RowNumber. That selection assumes the add succeeded. Its text
-		/// collection is loaded before the alternate-description dialog opens on it.
+		/// the one with the highest RowNumber. When the add failed and there is no such line, the
+		/// selection stays empty; otherwise its text collection is loaded before the
+		/// alternate-description dialog opens on it.
 		/// </summary>
 		private async Task AddGeneralItemOrderOutFlow(string itemCode, bool skipDescrAltDialog)
 		{
@@ -709,6 +710,11 @@ namespace VELVITO.ViewModels.BELSADEX.Sale
 				.Where(i => i.IsMainFlow && i.ItemCode == itemCode)
 				.OrderBy(i => i.RowNumber)
 				.LastOrDefault();
+			if (CurrentOrderOutFlow == null)
+			{
+				return;
+			}
+
 			await CurrentOrderOutFlow.EnsureFlowTextCollectionLoadedAsync();
 
 			if (!skipDescrAltDialog)
@@ -784,8 +790,11 @@ namespace VELVITO.ViewModels.BELSADEX.Sale
 				// Passes true to skip the description dialog, because the name and amount are set
 				// right here from the stored tyre.
 				await AddGeneralItemOrderOutFlow(GeneralArticleItemCode, true);
-				CurrentOrderOutFlow.ItemNameAlt = generalArticleName;
-				CurrentOrderOutFlow.Amount = totalCount;
+				if (CurrentOrderOutFlow != null)
+				{
+					CurrentOrderOutFlow.ItemNameAlt = generalArticleName;
+					CurrentOrderOutFlow.Amount = totalCount;
+				}
 			}
 		}
 
