@@ -278,8 +278,9 @@ namespace VELVITO.Library.BELSADEX.Sale
         }
 
         /// <summary>
-        /// Sets the vehicle (a contact of object type 1200), with its owner as customer when asked;
-        /// another vehicle brings its own tyres of the wheel store.
+        /// Sets the vehicle (a contact of object type 1200); another vehicle brings its own tyres of
+        /// the wheel store. The caller sets the owner as customer itself, so setOwnerAsCustomer is
+        /// always false and nothing here reads it.
         /// </summary>
         public async Task SetDocContactRoleVehicleAsync(int idContact, int idContactObjectType, string spz, bool kmStateUpdated, bool setOwnerAsCustomer)
         {
