@@ -28,7 +28,7 @@ namespace VELVITO.ViewModels.BELSADEX.Contact
 
 		public string ContactIDs { get; private set; }
 
-		public ObjectType ObjectTypeDial => (ObjectType)(object)base.DialContainer.GetDial("ObjectTypeX");
+		public ObjectType ObjectTypeDial => (ObjectType)base.DialContainer.GetDial("ObjectTypeX");
 
 		public PartnerInfoViewModel(IExceptionHandler exceptionHandler, IViewService viewService)
 			: base(exceptionHandler, viewService)
@@ -42,18 +42,15 @@ namespace VELVITO.ViewModels.BELSADEX.Contact
 
 		protected override void InitializeParameters(ParameterMap parameters)
 		{
-			ParameterMap parameterMap = parameters;
-			object value;
 			// A missing parameter becomes an empty string, which LoadModelCore treats as "nothing
 			// to load".
-			ContactIDs = (parameterMap.TryGetValue("ContactIDs", out value) ? ((string)value) : string.Empty);
+			ContactIDs = (parameters.TryGetValue("ContactIDs", out object value) ? ((string)value) : string.Empty);
 		}
 
 		protected override async Task LoadModelCore()
 		{
 			// Skips the server call when no IDs are given and shows an empty collection instead.
-			PartnerInfoCollection model = (string.IsNullOrEmpty(ContactIDs) ? PartnerInfoCollection.Empty() : (await PartnerInfoCollection.GetAsync(ContactIDs)));
-			base.Model = model;
+			base.Model = (string.IsNullOrEmpty(ContactIDs) ? PartnerInfoCollection.Empty() : (await PartnerInfoCollection.GetAsync(ContactIDs)));
 		}
 
 		public async Task LoadModelAsync(string contactIDs)

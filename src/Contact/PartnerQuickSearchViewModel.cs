@@ -113,30 +113,18 @@ namespace VELVITO.ViewModels.BELSADEX.Contact
 
 		protected override void InitializeParameters(ParameterMap parameters)
 		{
-			ParameterMap parameterMap = parameters;
-			object value;
-			AllowedObjectTypes = (parameterMap.TryGetValue("AllowedObjectTypes", out value) ? ((int[])value) : Array.Empty<int>());
-			ParameterMap parameterMap2 = parameters;
-			object value2;
-			AllowedRoles = (parameterMap2.TryGetValue("AllowedRoles", out value2) ? ((int[])value2) : Array.Empty<int>());
-			ParameterMap parameterMap3 = parameters;
-			object value3;
-			AllowRemoveContact = parameterMap3.TryGetValue("AllowRemoveContact", out value3) && (bool)value3;
-			ParameterMap parameterMap4 = parameters;
-			object value4;
-			IsInFilteringMode = parameterMap4.TryGetValue("IsInFilteringMode", out value4) && (bool)value4;
-			ParameterMap parameterMap5 = parameters;
-			object value5;
-			NumIDExcludedList = (parameterMap5.TryGetValue("NumIDExcludedList", out value5) ? ((string[])value5) : Array.Empty<string>());
+			AllowedObjectTypes = (parameters.TryGetValue("AllowedObjectTypes", out object allowedObjectTypes) ? ((int[])allowedObjectTypes) : Array.Empty<int>());
+			AllowedRoles = (parameters.TryGetValue("AllowedRoles", out object allowedRoles) ? ((int[])allowedRoles) : Array.Empty<int>());
+			AllowRemoveContact = parameters.TryGetValue("AllowRemoveContact", out object allowRemoveContact) && (bool)allowRemoveContact;
+			IsInFilteringMode = parameters.TryGetValue("IsInFilteringMode", out object isInFilteringMode) && (bool)isInFilteringMode;
+			NumIDExcludedList = (parameters.TryGetValue("NumIDExcludedList", out object numIDExcludedList) ? ((string[])numIDExcludedList) : Array.Empty<string>());
 		}
 
 		protected override Task LoadModelCore()
 		{
-			ParameterMap parameters = base.Parameters;
-			object value;
 			base.Model = new QuickSearchModel
 			{
-				SearchedText = (parameters.TryGetValue("SearchedText", out value) ? ((string)value) : string.Empty)
+				SearchedText = (base.Parameters.TryGetValue("SearchedText", out object searchedText) ? ((string)searchedText) : string.Empty)
 			};
 			return Task.CompletedTask;
 		}
@@ -149,9 +137,7 @@ namespace VELVITO.ViewModels.BELSADEX.Contact
 		{
 			if (!base.IsBusy && base.Model != null)
 			{
-				int? num = base.Model.SearchedText?.Length;
-				int num2 = 2;
-				return num.GetValueOrDefault() >= num2 && num.HasValue;
+				return base.Model.SearchedText?.Length >= 2;
 			}
 			return false;
 		}
@@ -168,31 +154,31 @@ namespace VELVITO.ViewModels.BELSADEX.Contact
 			// An empty reply is replaced by an empty Contacts root, giving a count of zero instead
 			// of a parse failure.
 			XDocument xDocument = (string.IsNullOrEmpty(result) ? new XDocument(new XElement("Contacts")) : XDocument.Parse(result));
-			int num = xDocument.Descendants("Contact").Count();
-			bool flag = num > 0;
+			int count = xDocument.Descendants("Contact").Count();
+			bool found = count > 0;
 			// Reset before every search so a list from an earlier search never survives into this
 			// result.
 			IDContactList = Array.Empty<int>();
 			if (!IsInFilteringMode)
 			{
-				if (num == 0)
+				if (count == 0)
 				{
 					// The previous selection is dropped so the model does not show a partner that
 					// no longer matches the text.
 					Clear();
 					await MessageSupport.AddMessageAsync(MessageType.Warning, Resources.ContactNotFound);
 				}
-				else if (num == 1)
+				else if (count == 1)
 				{
-					XElement xElement = xDocument.Descendants("Contact").First();
+					XElement contact = xDocument.Descendants("Contact").First();
 					// Each hit must carry IDObjectType, IDContact and ContactName attributes; a
 					// missing one throws here.
-					int num2 = XmlConvert.ToInt32(xElement.Attribute("IDObjectType").Value);
-					int num3 = XmlConvert.ToInt32(xElement.Attribute("IDContact").Value);
-					string value = xElement.Attribute("ContactName").Value;
-					base.Model.IDContact = num3;
-					base.Model.IDContactType = num2;
-					base.Model.ContactName = value;
+					int idObjectType = XmlConvert.ToInt32(contact.Attribute("IDObjectType").Value);
+					int idContact = XmlConvert.ToInt32(contact.Attribute("IDContact").Value);
+					string contactName = contact.Attribute("ContactName").Value;
+					base.Model.IDContact = idContact;
+					base.Model.IDContactType = idObjectType;
+					base.Model.ContactName = contactName;
 					await RaiseResultFound();
 				}
 				else
@@ -208,32 +194,32 @@ namespace VELVITO.ViewModels.BELSADEX.Contact
 						{ "SearchedText", base.Model.SearchedText }
 					};
 					ViewCriteria viewCriteria = new ViewCriteria("PartnerInfo", p);
-					PartnerInfo result2 = await ShowView<PartnerInfo>(viewCriteria);
+					PartnerInfo partnerInfo = await ShowView<PartnerInfo>(viewCriteria);
 					// A null result means the picker was closed without a choice; the model then
 					// keeps whatever it held before.
-					if (result2 != null)
+					if (partnerInfo != null)
 					{
-						base.Model.IDContact = result2.IDContact;
-						base.Model.IDContactType = result2.IDObjectType;
-						base.Model.ContactName = result2.Name;
+						base.Model.IDContact = partnerInfo.IDContact;
+						base.Model.IDContactType = partnerInfo.IDObjectType;
+						base.Model.ContactName = partnerInfo.Name;
 						await RaiseResultFound();
 					}
 				}
 				// Outcome is judged from the model, not the hit count, so a cancelled picker with
 				// no prior selection counts as not found.
-				flag = base.Model.IDContact != int.MinValue;
+				found = base.Model.IDContact != int.MinValue;
 			}
 			else
 			{
-				if (num == 1)
+				if (count == 1)
 				{
-					XElement xElement2 = xDocument.Descendants("Contact").First();
-					int num4 = XmlConvert.ToInt32(xElement2.Attribute("IDObjectType").Value);
-					int num5 = XmlConvert.ToInt32(xElement2.Attribute("IDContact").Value);
-					string value2 = xElement2.Attribute("ContactName").Value;
-					base.Model.IDContact = num5;
-					base.Model.IDContactType = num4;
-					base.Model.ContactName = value2;
+					XElement contact = xDocument.Descendants("Contact").First();
+					int idObjectType = XmlConvert.ToInt32(contact.Attribute("IDObjectType").Value);
+					int idContact = XmlConvert.ToInt32(contact.Attribute("IDContact").Value);
+					string contactName = contact.Attribute("ContactName").Value;
+					base.Model.IDContact = idContact;
+					base.Model.IDContactType = idObjectType;
+					base.Model.ContactName = contactName;
 					await RaiseResultFound();
 				}
 				else
@@ -247,9 +233,9 @@ namespace VELVITO.ViewModels.BELSADEX.Contact
 					Clear();
 					await RaiseResultsFound();
 				}
-				flag = base.Model.IDContact != int.MinValue || IDContactList?.Length > 0;
+				found = base.Model.IDContact != int.MinValue || IDContactList?.Length > 0;
 			}
-			if (!flag)
+			if (!found)
 			{
 				await RaiseResultNotFound();
 			}

@@ -27,8 +27,7 @@ namespace VELVITO.ViewModels.BELSADEX.Contact
 		{
 			// A new record is built from the SPZ and IDPartnerType parameters; an existing one is
 			// loaded by IDContact.
-			PartnerVehicleEdit partnerVehicleEdit2 = ((IDContact == int.MinValue) ? (await PartnerVehicleEdit.NewAsync(base.Parameters.GetValue("SPZ", string.Empty), base.Parameters.GetValue("IDPartnerType", int.MinValue))) : (await PartnerVehicleEdit.GetAsync(IDContact)));
-			PartnerVehicleEdit partnerVehicleEdit = partnerVehicleEdit2;
+			PartnerVehicleEdit partnerVehicleEdit = ((IDContact == int.MinValue) ? (await PartnerVehicleEdit.NewAsync(base.Parameters.GetValue("SPZ", string.Empty), base.Parameters.GetValue("IDPartnerType", int.MinValue))) : (await PartnerVehicleEdit.GetAsync(IDContact)));
 			if (IDContact == int.MinValue)
 			{
 				partnerVehicleEdit.PartnerVehicleLink.IDPartnerOwner = base.Parameters.GetValue("IDPartnerOwner", int.MinValue);
@@ -38,7 +37,7 @@ namespace VELVITO.ViewModels.BELSADEX.Contact
 				// the parameters.
 				partnerVehicleEdit.PartnerVehicleLink.OwnerName = ((partnerVehicleEdit.PartnerVehicleLink.IDContactOwner != 4) ? base.Parameters.GetValue("OwnerName", string.Empty) : string.Empty);
 			}
-			base.Model = partnerVehicleEdit2;
+			base.Model = partnerVehicleEdit;
 		}
 
 		protected override void OnModelChanged(PartnerVehicleEdit oldValue, PartnerVehicleEdit newValue)
@@ -46,7 +45,7 @@ namespace VELVITO.ViewModels.BELSADEX.Contact
 			base.OnModelChanged(oldValue, newValue);
 			// After a save the new record's ID replaces int.MinValue, so later loads fetch it
 			// instead of creating another one; a null model keeps the old ID.
-			IDContact = ((VELVITO.Library.Core.Contact)newValue)?.IDContact ?? IDContact;
+			IDContact = newValue?.IDContact ?? IDContact;
 		}
 	}
 }

@@ -35,7 +35,7 @@ namespace VELVITO.ViewModels.BELSADEX.Contact
 
 		public int[] IDContactList { get; private set; }
 
-		public VehicleKindDial VehicleKindDial => (VehicleKindDial)(object)base.DialContainer.GetDial("VehicleKindDialX");
+		public VehicleKindDial VehicleKindDial => (VehicleKindDial)base.DialContainer.GetDial("VehicleKindDialX");
 
 		public AsyncCommand OpenPartnerVehicleEditCommand { get; private set; }
 
@@ -47,9 +47,7 @@ namespace VELVITO.ViewModels.BELSADEX.Contact
 
 		protected override void InitializeParameters(ParameterMap parameters)
 		{
-			ParameterMap parameterMap = parameters;
-			object value;
-			IDContactList = (parameterMap.TryGetValue("IDContactList", out value) ? ((int[])value) : Array.Empty<int>());
+			IDContactList = (parameters.TryGetValue("IDContactList", out object value) ? ((int[])value) : Array.Empty<int>());
 		}
 
 		protected override string[] GetRequiredDialCodes()
@@ -60,8 +58,7 @@ namespace VELVITO.ViewModels.BELSADEX.Contact
 		protected override async Task LoadModelCore()
 		{
 			// An empty ID list gives an empty collection without calling the server.
-			PartnerVehicleInfoCollection model = ((IDContactList.Length != 0) ? (await PartnerVehicleInfoCollection.GetAsync(IDContactList, int.MinValue)) : PartnerVehicleInfoCollection.Empty());
-			base.Model = model;
+			base.Model = ((IDContactList.Length != 0) ? (await PartnerVehicleInfoCollection.GetAsync(IDContactList, int.MinValue)) : PartnerVehicleInfoCollection.Empty());
 		}
 
 		private bool CanOpenPartnerVehicleEdit()
@@ -76,13 +73,12 @@ namespace VELVITO.ViewModels.BELSADEX.Contact
 
 		private async Task OpenPartnerVehicleEdit()
 		{
-			string code = _partnerVehicleEditCriteria.Code;
 			ParameterMap p = new ParameterMap(1) { 
 			{
 				"IDContact",
-				((ContactVehicleInfo)CurrentPartnerVehicleInfo).IDContact
+				CurrentPartnerVehicleInfo.IDContact
 			} };
-			ViewCriteria viewCriteria = new ViewCriteria(code, p);
+			ViewCriteria viewCriteria = new ViewCriteria(_partnerVehicleEditCriteria.Code, p);
 			// A null result means the edit was cancelled, so the row is reloaded only after a
 			// save.
 			if ((await ShowView<PartnerVehicleEdit>(viewCriteria)) != null)
