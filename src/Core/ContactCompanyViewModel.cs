@@ -18,7 +18,7 @@ namespace VELVITO.ViewModels.BELSADEX.Core
     /// </summary>
     public sealed class ContactCompanyViewModel : ViewModelBase<ContactCompany>
     {
-        private bool _showAllCountryies;
+        private bool _showAllCountries;
         private CountryDial _countryDial;
         private Dial _legalFormDial;
 
@@ -28,8 +28,8 @@ namespace VELVITO.ViewModels.BELSADEX.Core
         /// <value><c>true</c> if all countries are offered; otherwise, <c>false</c>.</value>
         public bool ShowAllCountries
         {
-            get { return _showAllCountryies; }
-            set { SetProperty(ref _showAllCountryies, value, OnShowAllCountriesChanged); }
+            get { return _showAllCountries; }
+            set { SetProperty(ref _showAllCountries, value, OnShowAllCountriesChanged); }
         }
 
         /// <summary>
@@ -39,9 +39,9 @@ namespace VELVITO.ViewModels.BELSADEX.Core
         public CountryDial CountryDial
         {
             // The clone is built once and cached; the filter keeps EU countries, or every country
-            // while _showAllCountryies is true. The cache must be dropped whenever that flag
+            // while _showAllCountries is true. The cache must be dropped whenever that flag
             // changes.
-            get { return _countryDial ?? (_countryDial = ((CountryDial)DialContainer.GetDial("CountryX")).GetClone(true, i => i.EU || _showAllCountryies)); }
+            get { return _countryDial ?? (_countryDial = ((CountryDial)DialContainer.GetDial("CountryX")).GetClone(true, i => i.EU || _showAllCountries)); }
         }
 
         /// <summary>

@@ -350,7 +350,7 @@ namespace VELVITO.ViewModels.BELSADEX.Sale
 		/// Resets the stored-tyre form: a count of 4, and empty dimension and index fields. Each
 		/// index list holds only the empty item.
 		/// </summary>
-		private void InitializeOrderOurFlowStoreExternal()
+		private void InitializeOrderOutFlowStoreExternal()
 		{
 			OrderOutFlowStoreExternalCount = 4;
 			OrderOutFlowStoreExternalPneuDimension = string.Empty;
@@ -747,7 +747,7 @@ namespace VELVITO.ViewModels.BELSADEX.Sale
 				currentOrderOutFlowStoreExternal.IDSeason = GetDefaultIDSeason(idStoreExternalType);
 				CurrentOrderOutFlowStoreExternal = currentOrderOutFlowStoreExternal;
 
-				InitializeOrderOurFlowStoreExternal();
+				InitializeOrderOutFlowStoreExternal();
 				await EnsureItemPneuDimensionSelector();
 				EnsureTreadDepthList();
 			}

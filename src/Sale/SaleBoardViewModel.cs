@@ -54,8 +54,6 @@ namespace VELVITO.ViewModels.BELSADEX.Sale
             // Each range runs from 1 January of the current CEST year up to today, so on 1 January
             // it covers one day only.
             DateTime firstDayOfYear = new DateTime(today.Year, 1, 1);
-            DateTime firstDayOfYear1 = new DateTime(today.Year, 1, 1);
-            DateTime firstDayOfYear2 = new DateTime(today.Year, 1, 1);
 
             var contactWebShopSettingDial = (ContactWebShopSettingDial)DialContainer.GetDial("ContactWebShopSettingDialX");
             // Without a "tyreto.cz" entry the ID falls back to int.MinValue rather than failing,
@@ -74,8 +72,8 @@ namespace VELVITO.ViewModels.BELSADEX.Sale
             model.IDWebShopListOrderOutFlowOpened = entries.Where(i => i != null).Select(i => i.ID).ToArray();
 
             model.SetMechanicOrdersTotalsDateRange(firstDayOfYear, today);
-            model.SetOrderOutOutputDateRange(firstDayOfYear1, today);
-            model.SetSaleStatisticsDateRange(firstDayOfYear2, today);
+            model.SetOrderOutOutputDateRange(firstDayOfYear, today);
+            model.SetSaleStatisticsDateRange(firstDayOfYear, today);
 
             Model = model;
             return base.LoadModelCore();

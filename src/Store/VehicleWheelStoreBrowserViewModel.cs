@@ -4,16 +4,15 @@ using AvalancheX.Client.Components;
 using AvalancheX.Client.Interfaces;
 using System.Threading.Tasks;
 using VELVITO.Library.Store;
+using VELVITO.Library.BELSADEX.Store;
 using VELVITO.ViewModels.BELSADEX.Properties;
-using XB = VELVITO.Library.BELSADEX.Store.VehicleWheelStoreBrowser;
-using XP = VELVITO.ViewModels.BELSADEX.Properties.Resources;
 
 namespace VELVITO.ViewModels.BELSADEX.Store
 {
     /// <summary>
     /// Screen model that searches stored wheel sets for the current user's owner and branch.
     /// </summary>
-    public sealed class VehicleWheelStoreBrowserViewModel : ViewModelBase<XB>
+    public sealed class VehicleWheelStoreBrowserViewModel : ViewModelBase<VehicleWheelStoreBrowser>
     {
         public AsyncCommand SearchCommand
         {
@@ -23,12 +22,12 @@ namespace VELVITO.ViewModels.BELSADEX.Store
         public VehicleWheelStoreBrowserViewModel(IExceptionHandler exceptionHandler, IViewService viewService) : base(exceptionHandler, viewService)
         {
 
-            SearchCommand = new AsyncCommand(Search, CanSearch, XP.SearchCommand, CommandManager);
+            SearchCommand = new AsyncCommand(Search, CanSearch, Resources.SearchCommand, CommandManager);
         }
 
         protected override Task LoadModelCore()
         {
-            Model = XB.Get(ApplicationContext.User.Identity.IDOwner, ApplicationContext.User.Identity.IDBranch);
+            Model = VehicleWheelStoreBrowser.Get(ApplicationContext.User.Identity.IDOwner, ApplicationContext.User.Identity.IDBranch);
 
             return base.LoadModelCore();
         }
